@@ -1,0 +1,96 @@
+using Microsoft.Phone.Controls;
+using System.Windows.Navigation;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using System;
+using System.Windows;
+using System.Windows.Media;
+
+namespace ReminderTiles
+{
+    public partial class AboutPage : PhoneApplicationPage
+    {
+        private static readonly Brush LinkHighlightColor = new SolidColorBrush(Color.FromArgb(150, 255, 255, 0));
+
+        // Constructor
+        public AboutPage()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+
+            // The version appears as a literal here and again in the three email bodies below, so
+            // all four must be changed together.
+            VersionTextBlock.Text = string.Format("Reminder Tiles version {0}", "1.1.1");
+
+            // signal that the instrument is ringing, causing the bell to do a wee little ringing motion; reset when the user taps the version number
+            TheBell.IsRinging = true;
+
+            // These handlers are attached on every navigation to the page and never removed, so
+            // returning to the page adds another copy of each one.
+            VersionTextBlock.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            {
+                TheBell.IsRinging = false;
+            };
+
+            ReminderTilesWebSiteLink.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            {
+                // The highlight stays on the link for the lifetime of the page, marking the last
+                // link that was followed.
+                ReminderTilesWebSiteLink.Background = LinkHighlightColor;   // indicate which link we just followed in case the user gets lost on the Web site
+                Util.BrowseToUrl("http://northwind.example/remindertiles/");
+            };
+
+            EmailAddressLink.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            {
+                EmailAddressLink.Background = LinkHighlightColor;   // indicate which link we just followed in case the user gets lost on the Web site
+                Util.ComposeEmail(
+                    "support@northwind.example",
+                    "Reminder Tiles support request",
+                    "You're using Reminder Tiles version " + "1.1.1" + ".  How can we help?\n\n\n\nMay we contact you about this issue?\n[_]Yes  [_]No");
+            };
+
+            Logo.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            {
+                Logo.Background = LinkHighlightColor;   // indicate which link we just followed in case the user gets lost on the Web site
+                Util.BrowseToUrl("http://northwind.example/");
+            };
+
+            RateAppButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            {
+                try
+                {
+                    // Showing the review task throws InvalidOperationException outside a released
+                    // install, such as under the debugger, so that exception is swallowed.
+                    new MarketplaceReviewTask().Show();
+                }
+                catch (InvalidOperationException)
+                {
+                    // only valid for released apps - produces an error when running from within the debugger
+                }
+            };
+
+            ReportProblemButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            {
+                Util.ComposeEmail(
+                    "support@northwind.example",
+                    "Reminder Tiles problem report",
+                    "Thank you for your problem report regarding Reminder Tiles version " + "1.1.1" +
+                    ".  Please enter details of the problem here:\n\n\n\nMay we contact you about this problem?\n[_]Yes  [_]No");
+            };
+
+            MakeSuggestionButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            {
+                Util.ComposeEmail(
+                    "support@northwind.example",
+                    "Reminder Tiles suggestion",
+                    "Thank you for your suggestion regarding Reminder Tiles version " + "1.1.1" +
+                    ".  Please enter your suggestion here:\n\n\n\nMay we contact you about this suggestion?\n[_]Yes  [_]No");
+            };
+        }
+    }
+}
