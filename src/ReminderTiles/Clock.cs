@@ -339,12 +339,12 @@ namespace ReminderTiles
 
         /// <summary>
         /// Alters the state of the clock.
-        /// Supported values of key are all digits (represented as ClockKey.Zero through ClockKey.Nine), ClockKey.Clear, and ClockKey.Pm.
+        /// Supported values of key are all digits (represented as ClockKey.Digit0 through ClockKey.Digit9), ClockKey.Clear, and ClockKey.Pm.
         /// If IsValidating==true, the time will also be validated, as in ValidateTime.
         /// </summary>
         public void EnterKey(ClockKey key)
         {
-            if (key >= ClockKey.Zero && key <= ClockKey.Nine)
+            if (key >= ClockKey.Digit0 && key <= ClockKey.Digit9)
             {
                 if (_nextEnteredDigitStartsNewTime)
                 {

@@ -7,11 +7,9 @@ using System.Windows.Media;
 using VelleRo;
 using Microsoft.Phone.Tasks;
 using System.Windows.Threading;
-using Microsoft.View.Gestures;
 using System.Globalization;
 using System.Windows.Media.Animation;
 using ReminderTiles;
-using ReminderTiles.Model;
 
 namespace ReminderTiles
 {
@@ -103,9 +101,9 @@ namespace ReminderTiles
                     _paintChips[paintIndex] = paintChip;
                     // Chips past the model's paint count are shown blank, but they keep their
                     // handlers and can still be selected.
-                    if (paintIndex < Model.Model.Current.PaintCount)
+                    if (paintIndex < Model.Current.PaintCount)
                     {
-                        paintChip.SetPaintMixture(Model.Model.Current.GetPaint(paintIndex));
+                        paintChip.SetPaintMixture(Model.Current.GetPaint(paintIndex));
                     }
                     else
                     {
@@ -118,7 +116,7 @@ namespace ReminderTiles
                 }
             }
 
-            _modelEvents = Model.Model.Current.GetEvents();
+            _modelEvents = Model.Current.GetEvents();
             // These are plain assignments, not +=, so any handler set earlier on this events
             // object is replaced.
             _modelEvents.ReminderLineChanged = _modelEvents_ReminderLineChanged;
@@ -164,7 +162,7 @@ namespace ReminderTiles
                 // null slot throws here.
                 var chipIndex = GetPaintIndex(paintChip);
                 if (chipIndex == paintIndex)
-                    paintChip.SetPaintMixture(Model.Model.Current.GetPaint(paintIndex));
+                    paintChip.SetPaintMixture(Model.Current.GetPaint(paintIndex));
             }
         }
 

@@ -92,8 +92,8 @@ namespace ReminderTiles
                 thumbnail.DoubleTap += TileThumbnail_DoubleTap;
             }
 
-            BlankButton.Tap += delegate { CallTileEditor(te => te.StopEditing(finished: false)); };
-            BackgroundTapTarget.Tap += delegate { CallTileEditor(te => te.StopEditing(finished: false)); };
+            BlankButton.Tap += delegate { CallTileEditor(te => te.StopEditing(force: false)); };
+            BackgroundTapTarget.Tap += delegate { CallTileEditor(te => te.StopEditing(force: false)); };
 
             _tickTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(200) };
             _tickTimer.Tick += _tickTimer_Tick;
@@ -168,9 +168,9 @@ namespace ReminderTiles
         {
             base.OnNavigatedFrom(e);
 
-            // Editing is closed with finished: true on the way out, unlike the background taps,
+            // Editing is closed with force: true on the way out, unlike the background taps,
             // which pass false.
-            CallTileEditor(te => te.StopEditing(finished: true));
+            CallTileEditor(te => te.StopEditing(force: true));
 
             _tickTimer.Stop();
 
@@ -561,6 +561,7 @@ namespace ReminderTiles
         {
             Storyboard storyboard = _isNavigatingAway ? null : new Storyboard().For(300);
             storyboard.Animate(panelInfo.Transform, TranslateTransform.YProperty, show ? 0 : panelInfo.PanelHeight);
+            storyboard.Animate(panelInfo.Panel, UIElement.OpacityProperty, show ? 1 : 0);
 
             if (storyboard != null)
                 storyboard.Begin();

@@ -14,7 +14,7 @@ namespace ReminderTiles
 		public static readonly AggregateIOWithKeys<ReminderTile> IO = new AggregateIOWithKeys<ReminderTile>("ReminderTile", typeof(Keys),
 			reader => new ReminderTile(reader), (v, w) => v.Write(w));
 		public static readonly AggregateIO<List<ReminderLine>> ReminderLinesIO =
-			new AggregateIO<List<ReminderLine>>("ReminderLines", reader => reader.ReadListWithCount<ReminderLine>(),
+			new AggregateIO<List<ReminderLine>>("ReminderLines", reader => Util.ReadListWithCount<ReminderLine>(reader),
 			(tile, writer) => Util.WriteListWithCount(tile, writer, ReminderLine.IO));
 
 		private enum Keys { Lines = 1 }

@@ -515,7 +515,7 @@ namespace ReminderTiles
 			
 			// The bell is hidden through opacity rather than visibility so that it still receives
 			// taps. Bell_Tap tests this same opacity value.
-			bell.Opacity = (line.HasReminder && line.ReminderKind != ReminderKind.None) ? 1.0 : 0.0;
+			bell.Opacity = (line.HasReminder && line.ReminderKind != ReminderKind.Disabled) ? 1.0 : 0.0;
 			bell.IsRinging = line.IsReminderRinging;
 		}
 		
@@ -757,9 +757,9 @@ namespace ReminderTiles
 		void SetReminderPanelFromReminderLine(ReminderLine line)
 		{
 			if (!line.HasReminder) {
-				// A new reminder starts as Alarm unless the model setting turns new reminders off
+				// A new reminder starts as Once unless the model setting turns new reminders off
 				// by default.
-				_site.ReminderPanel.ReminderKind = Model.Current.DisableNewRemindersByDefault ? ReminderKind.None : ReminderKind.Alarm;
+				_site.ReminderPanel.ReminderKind = Model.Current.DisableNewRemindersByDefault ? ReminderKind.Disabled : ReminderKind.Once;
 			}
 			else {
 				_site.ReminderPanel.ReminderKind = line.ReminderKind;
