@@ -16,6 +16,9 @@ namespace ReminderTiles
             for (var i = 0; i < 100 && !(device.Page is MainPage && ((ITileEditorSite)device.Page).ReminderPanel != null); i++)
                 device.Pump();
             Console.WriteLine(device.ScreenText());
+            var page = device.Page as MainPage;
+            if (page != null && page.TheTileEditor.Tile != null)
+                Console.WriteLine("(the selected thumbnail and editor: tile {0})", page.TheTileEditor.Tile.Index);
             device.Close();
             foreach (var ex in Device.UnhandledExceptions)
                 Console.Error.WriteLine(ex);
