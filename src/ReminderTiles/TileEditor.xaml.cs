@@ -77,8 +77,7 @@ namespace ReminderTiles
 			_modelEvents.ReminderLineChanged = _modelEvents_ReminderLineChanged;
 			_modelEvents.PaintChanged = _modelEvents_PaintChanged;
 			_modelEvents.TimeFormatChanged = _modelEvents_TimeFormatChanged;
-			// Called once here to apply the current format. It has no effect before Ready because
-			// _isReady is still false at this point.
+			// Called once here to apply the current format.
 			_modelEvents_TimeFormatChanged();
 		}
 		
@@ -463,9 +462,6 @@ namespace ReminderTiles
 
 		void _modelEvents_TimeFormatChanged()
 		{
-			if (!_isReady)
-				return;
-			
 			foreach (var clock in _clocks)
 				clock.TimeFormat = Model.Current.TimeFormat;
 		}

@@ -104,6 +104,8 @@ namespace WindowsPhone
         {
             Dispatcher.Current.Reset();
             FocusManager.Focused = null;
+            using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+                store.CreateDirectory("Shared/ShellContent");
             App = new TApp();
         }
 
