@@ -133,7 +133,8 @@ namespace WindowsPhone
             try { action(); }
             catch (Exception ex)
             {
-                var e = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                var e = ex;
+                while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
                 UnhandledExceptions.Add(e);
                 if (App == null || !App.RaiseUnhandledException(e)) throw;
             }
