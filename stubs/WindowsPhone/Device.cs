@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -104,6 +105,8 @@ namespace WindowsPhone
         {
             Dispatcher.Current.Reset();
             FocusManager.Focused = null;
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                store.CreateDirectory("Shared/ShellContent");
             App = new TApp();
         }
 
