@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -104,7 +105,7 @@ namespace WindowsPhone
         {
             Dispatcher.Current.Reset();
             FocusManager.Focused = null;
-            using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
                 store.CreateDirectory("Shared/ShellContent");
             App = new TApp();
         }
