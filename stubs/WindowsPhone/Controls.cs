@@ -21,9 +21,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList<object> removedItems, IList<object> addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-        public IList<object> RemovedItems { get; private set; }
-        public IList<object> AddedItems { get; private set; }
     }
 
     /// <summary>Children of a panel: adding one makes the panel its parent.</summary>
@@ -60,10 +57,8 @@ namespace System.Windows.Controls
         public Collection<RowDefinition> RowDefinitions { get; } = new Collection<RowDefinition>();
         public Collection<ColumnDefinition> ColumnDefinitions { get; } = new Collection<ColumnDefinition>();
         public static void SetRow(FrameworkElement element, int value) { element.AttachedValues["Grid.Row"] = value; }
-        public static int GetRow(FrameworkElement element) { return element.GetAttached<int>("Grid.Row"); }
         public static void SetRowSpan(FrameworkElement element, int value) { element.AttachedValues["Grid.RowSpan"] = value; }
         public static void SetColumn(FrameworkElement element, int value) { element.AttachedValues["Grid.Column"] = value; }
-        public static int GetColumn(FrameworkElement element) { return element.GetAttached<int>("Grid.Column"); }
         public static void SetColumnSpan(FrameworkElement element, int value) { element.AttachedValues["Grid.ColumnSpan"] = value; }
     }
 
@@ -86,7 +81,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
         public Thickness Padding { get; set; }
         internal override IEnumerable<UIElement> VisualChildren { get { return _child == null ? base.VisualChildren : new[] { _child }; } }
     }
@@ -100,10 +94,7 @@ namespace System.Windows.Controls
         public Thickness Padding { get; set; }
         public FontFamily FontFamily { get; set; }
         public double FontSize { get; set; }
-        public FontWeight FontWeight { get; set; }
         public bool IsEnabled { get; set; } = true;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
 
         /// <summary>Moves the focus here: LostFocus on the element that had it, then GotFocus here.</summary>
         public bool Focus()
@@ -187,7 +178,6 @@ namespace System.Windows.Controls
         public Brush Foreground { get; set; }
         public FontFamily FontFamily { get; set; }
         public double FontSize { get; set; }
-        public FontWeight FontWeight { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
     }
@@ -223,9 +213,6 @@ namespace System.Windows.Controls
         public Brush CaretBrush { get; set; }
         public Brush SelectionBackground { get; set; }
         public Brush SelectionForeground { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
     }
 
     public class Image : FrameworkElement

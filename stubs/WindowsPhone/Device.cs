@@ -51,8 +51,8 @@ namespace WindowsPhone
             ElementUnderFinger = null;
         }
 
-        public Application App { get; private set; }
-        public PhoneApplicationFrame Frame { get { return PhoneApplicationFrame.Current; } }
+        internal Application App { get; private set; }
+        internal PhoneApplicationFrame Frame { get { return PhoneApplicationFrame.Current; } }
         public PhoneApplicationPage Page { get { return Frame == null ? null : Frame.Content as PhoneApplicationPage; } }
         public IEnumerable<ShellTile> StartTiles { get { return ShellTile.ActiveTiles; } }
         public IEnumerable<Reminder> Reminders { get { return ScheduledActionService.GetActions<Reminder>(); } }
@@ -164,8 +164,7 @@ namespace WindowsPhone
             var args = new ManipulationDeltaEventArgs
             {
                 ManipulationContainer = _manipulated, ManipulationOrigin = point, OriginalSource = _manipulated,
-                DeltaManipulation = new ManipulationDelta { Translation = new Point(point.X - _fingerLast.X, point.Y - _fingerLast.Y), Scale = new Point(1, 1) },
-                CumulativeManipulation = new ManipulationDelta { Translation = new Point(point.X - _fingerStart.X, point.Y - _fingerStart.Y), Scale = new Point(1, 1) },
+                DeltaManipulation = new ManipulationDelta { Translation = new Point(point.X - _fingerLast.X, point.Y - _fingerLast.Y) },
             };
             _fingerLast = point;
             Run(() => Bubble(_manipulated, e => { e.RaiseManipulationDelta(args); return args.Handled; }));
@@ -178,7 +177,6 @@ namespace WindowsPhone
             var args = new ManipulationCompletedEventArgs
             {
                 ManipulationContainer = _manipulated, ManipulationOrigin = _fingerLast, OriginalSource = _manipulated,
-                TotalManipulation = new ManipulationDelta { Translation = new Point(_fingerLast.X - _fingerStart.X, _fingerLast.Y - _fingerStart.Y), Scale = new Point(1, 1) },
             };
             Run(() => Bubble(_manipulated, e => { e.RaiseManipulationCompleted(args); return args.Handled; }));
             ElementUnderFinger = _manipulated = null;

@@ -23,22 +23,15 @@ namespace System.Windows.Media
         public static bool operator !=(Color x, Color y) { return !(x == y); }
         public override bool Equals(object obj) { return obj is Color && this == (Color)obj; }
         public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public static class Colors
     {
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
-        public static Color Brown { get { return Color.FromArgb(255, 165, 42, 42); } }
         public static Color Cyan { get { return Color.FromArgb(255, 0, 255, 255); } }
-        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
         public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
-        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
         public static Color Magenta { get { return Color.FromArgb(255, 255, 0, 255); } }
-        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
-        public static Color Purple { get { return Color.FromArgb(255, 128, 0, 128); } }
         public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
@@ -78,18 +71,6 @@ namespace System.Windows.Media
         public string Source { get; private set; }
     }
 
-    public struct FontWeight
-    {
-        internal int Weight;
-    }
-
-    public static class FontWeights
-    {
-        public static FontWeight Normal { get { return new FontWeight { Weight = 400 }; } }
-        public static FontWeight SemiBold { get { return new FontWeight { Weight = 600 }; } }
-        public static FontWeight Bold { get { return new FontWeight { Weight = 700 }; } }
-    }
-
     public abstract class GeneralTransform : DependencyObject
     {
         public virtual Point Transform(Point point) { return point; }
@@ -123,10 +104,8 @@ namespace System.Windows.Media
     public class CompositeTransform : Transform
     {
         public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
         public double ScaleX { get; set; } = 1;
         public double ScaleY { get; set; } = 1;
-        public double Rotation { get; set; }
         public double CenterX { get; set; }
         public double CenterY { get; set; }
     }
@@ -229,14 +208,9 @@ namespace System.Windows.Shapes
         public Brush Fill { get; set; }
         public Brush Stroke { get; set; }
         public double StrokeThickness { get; set; }
-        public Stretch Stretch { get; set; }
     }
 
-    public class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-        public double RadiusY { get; set; }
-    }
+    public class Rectangle : Shape { }
 
     public class Ellipse : Shape { }
 

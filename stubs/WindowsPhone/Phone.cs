@@ -28,7 +28,6 @@ namespace System.Windows.Navigation
         public object Content { get; private set; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; internal set; }
-        public bool IsNavigationInitiator { get; internal set; } = true;
     }
 
     public class NavigatingCancelEventArgs : CancelEventArgs
@@ -177,10 +176,8 @@ namespace Microsoft.Phone.Controls
             set
             {
                 if (_selectedIndex == value) return;
-                var removed = SelectedItem;
                 _selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    removed == null ? new object[0] : new[] { removed }, new[] { SelectedItem }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 
@@ -231,10 +228,7 @@ namespace Microsoft.Phone.Shell
     public class LaunchingEventArgs : EventArgs { }
     public class ClosingEventArgs : EventArgs { }
     public class DeactivatedEventArgs : EventArgs { }
-    public class ActivatedEventArgs : EventArgs
-    {
-        public bool IsApplicationInstancePreserved { get; internal set; }
-    }
+    public class ActivatedEventArgs : EventArgs { }
 
     public class PhoneApplicationService
     {
@@ -306,7 +300,6 @@ namespace Microsoft.Phone.Scheduler
         protected ScheduledAction(string name) { Name = name; }
         public string Name { get; private set; }
         public DateTime BeginTime { get; set; }
-        public DateTime ExpirationTime { get; set; } = DateTime.MaxValue;
         public bool IsScheduled { get; internal set; }
         internal ScheduledAction Copy() { return (ScheduledAction)MemberwiseClone(); }
     }

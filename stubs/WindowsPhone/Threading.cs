@@ -15,8 +15,6 @@ namespace System.Windows.Threading
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
         internal TimeSpan Now;
 
-        public bool CheckAccess() { return true; }
-
         public void BeginInvoke(Action action) { Queue.Enqueue(action); }
 
         public void BeginInvoke(Delegate d, params object[] args) { Queue.Enqueue(() => d.DynamicInvoke(args)); }
@@ -89,7 +87,6 @@ namespace System.Windows.Input
     public class ManipulationDelta
     {
         public Point Translation { get; internal set; }
-        public Point Scale { get; internal set; }
     }
 
     public class ManipulationStartedEventArgs : RoutedEventArgs
@@ -102,13 +99,9 @@ namespace System.Windows.Input
     public class ManipulationDeltaEventArgs : ManipulationStartedEventArgs
     {
         public ManipulationDelta DeltaManipulation { get; internal set; }
-        public ManipulationDelta CumulativeManipulation { get; internal set; }
     }
 
-    public class ManipulationCompletedEventArgs : ManipulationStartedEventArgs
-    {
-        public ManipulationDelta TotalManipulation { get; internal set; }
-    }
+    public class ManipulationCompletedEventArgs : ManipulationStartedEventArgs { }
 
     public static class FocusManager
     {

@@ -50,12 +50,7 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
-        {
-            Property = property; OldValue = oldValue; NewValue = newValue;
-        }
-        public DependencyProperty Property { get; private set; }
-        public object OldValue { get; private set; }
+        internal DependencyPropertyChangedEventArgs(object newValue) { NewValue = newValue; }
         public object NewValue { get; private set; }
     }
 
@@ -78,7 +73,7 @@ namespace System.Windows
             var old = GetValue(dp);
             _values[dp] = value;
             if (!Equals(old, value) && dp.Metadata != null && dp.Metadata.PropertyChangedCallback != null)
-                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(value));
         }
 
         internal T GetAttached<T>(string name)
@@ -130,15 +125,6 @@ namespace System.Windows
         public double Bottom { get; set; }
     }
 
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniform) : this() { TopLeft = TopRight = BottomRight = BottomLeft = uniform; }
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-    }
-
     public struct GridLength
     {
         public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
@@ -156,8 +142,6 @@ namespace System.Windows
         Duration(bool forever) { _timeSpan = null; _forever = forever; }
         public static Duration Forever { get { return new Duration(true); } }
         public static Duration Automatic { get { return new Duration(false); } }
-        public bool HasTimeSpan { get { return _timeSpan.HasValue; } }
-        public TimeSpan TimeSpan { get { return _timeSpan.Value; } }
         public static bool operator ==(Duration a, Duration b) { return a._forever == b._forever && a._timeSpan == b._timeSpan; }
         public static bool operator !=(Duration a, Duration b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is Duration && this == (Duration)obj; }
@@ -179,9 +163,6 @@ namespace System.Windows
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs(Size previous, Size now) { PreviousSize = previous; NewSize = now; }
-        public Size PreviousSize { get; private set; }
-        public Size NewSize { get; private set; }
     }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
@@ -191,10 +172,7 @@ namespace System.Windows
         public bool Handled { get; set; }
     }
 
-    public class Style
-    {
-        public Type TargetType { get; set; }
-    }
+    public class Style { }
 
     /// <summary>Keyed resources; a key an element's dictionary lacks is looked up in the application's.</summary>
     public class ResourceDictionary : Dictionary<object, object>
@@ -222,7 +200,6 @@ namespace System.Windows
         public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
         public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
         public Transform RenderTransform { get; set; }
-        public Point RenderTransformOrigin { get; set; }
         public Geometry Clip { get; set; }
         public bool IsHitTestVisible { get; set; } = true;
 
@@ -273,15 +250,12 @@ namespace System.Windows
         public double Height { get { return (double)GetValue(HeightProperty); } set { SetValue(HeightProperty, value); } }
         public double ActualWidth { get; private set; }
         public double ActualHeight { get; private set; }
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public object Tag { get; set; }
         public string Name { get; set; }
         public Style Style { get; set; }
-        public DependencyObject Parent { get { return VisualParent; } }
         public ResourceDictionary Resources { get; } = new ResourceDictionary { FallsBackToApplication = true };
 
         public event RoutedEventHandler Loaded;
@@ -324,7 +298,7 @@ namespace System.Windows
                     fe.Loaded?.Invoke(fe, new RoutedEventArgs { OriginalSource = fe });
                 }
                 if (previous.Width != width || previous.Height != height)
-                    fe.SizeChanged?.Invoke(fe, new SizeChangedEventArgs(previous, new Size(width, height)));
+                    fe.SizeChanged?.Invoke(fe, new SizeChangedEventArgs());
             }
             foreach (var child in element.VisualChildren.ToList())
                 Layout(child, width, height);
@@ -424,9 +398,8 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; ContentType = contentType; }
+        public StreamResourceInfo(Stream stream, string contentType) { Stream = stream; }
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 

@@ -207,10 +207,9 @@ namespace System.Windows
             if (type.IsEnum) return Enum.Parse(type, text, true);
             if (type == typeof(Color)) return ParseColor(text);
             if (type == typeof(Brush)) return new SolidColorBrush(ParseColor(text));
-            if (type == typeof(Thickness) || type == typeof(CornerRadius))
+            if (type == typeof(Thickness))
             {
                 var n = Numbers(text);
-                if (type == typeof(CornerRadius)) return new CornerRadius(n[0]);
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
             if (type == typeof(Point)) { var n = Numbers(text); return new Point(n[0], n[1]); }
@@ -237,7 +236,6 @@ namespace System.Windows
             if (type == typeof(Uri)) return new Uri(text, UriKind.RelativeOrAbsolute);
             if (type == typeof(ImageSource)) return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
             if (type == typeof(FontFamily)) return new FontFamily(text);
-            if (type == typeof(FontWeight)) return typeof(FontWeights).GetProperty(text).GetValue(null);
             if (type == typeof(PropertyPath)) return new PropertyPath(text);
             if (type == typeof(Geometry)) return new PathGeometry { Markup = text };
             throw new InvalidOperationException("Cannot convert \"" + text + "\" to " + type.Name);
