@@ -33,7 +33,7 @@ namespace WindowsPhone
         public static List<Exception> UnhandledExceptions { get; } = new List<Exception>();
 
         UIElement _manipulated;
-        Point _fingerStart, _fingerLast;
+        Point _fingerLast;
         string _tombstonedUri;
         IDictionary<string, object> _tombstonedState;
 
@@ -151,7 +151,7 @@ namespace WindowsPhone
         public void Press(UIElement element, Point point = default(Point))
         {
             _manipulated = ElementUnderFinger = element;
-            _fingerStart = _fingerLast = point;
+            _fingerLast = point;
             var args = new ManipulationStartedEventArgs { ManipulationContainer = element, ManipulationOrigin = point, OriginalSource = element };
             Run(() => Bubble(element, e => { e.RaiseManipulationStarted(args); return args.Handled; }));
             Pump();
