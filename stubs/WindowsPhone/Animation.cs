@@ -42,7 +42,6 @@ namespace System.Windows.Media.Animation
 
     public class ColorAnimation : Timeline
     {
-        public Color? From { get; set; }
         public Color? To { get; set; }
         internal override object FinalValue { get { return To; } }
     }

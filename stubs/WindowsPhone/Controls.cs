@@ -12,7 +12,7 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-    public enum Orientation { Vertical, Horizontal }
+    public enum Orientation { Horizontal = 1 }
 
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -29,8 +29,6 @@ namespace System.Windows.Controls
         readonly UIElement _owner;
         internal UIElementCollection(UIElement owner) { _owner = owner; }
         protected override void InsertItem(int index, UIElement item) { base.InsertItem(index, item); item.VisualParent = _owner; }
-        protected override void SetItem(int index, UIElement item) { base.SetItem(index, item); item.VisualParent = _owner; }
-        protected override void RemoveItem(int index) { this[index].VisualParent = null; base.RemoveItem(index); }
     }
 
     [ContentProperty("Children")]
@@ -89,8 +87,6 @@ namespace System.Windows.Controls
     {
         public Brush Background { get; set; }
         public Brush Foreground { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
         public Thickness Padding { get; set; }
         public FontFamily FontFamily { get; set; }
         public double FontSize { get; set; }
@@ -130,7 +126,7 @@ namespace System.Windows.Controls
     {
         public event RoutedEventHandler Click;
         internal virtual void OnClick() { RaiseClick(); }
-        internal void RaiseClick() { Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal void RaiseClick() { Click?.Invoke(this, new RoutedEventArgs()); }
     }
 
     public class Button : ButtonBase { }
@@ -140,7 +136,6 @@ namespace System.Windows.Controls
         bool? _isChecked = false;
         public bool? IsChecked { get { return _isChecked; } set { _isChecked = value; OnIsCheckedChanged(); } }
         internal virtual void OnIsCheckedChanged() { }
-        internal override void OnClick() { IsChecked = IsChecked != true; RaiseClick(); }
     }
 
     public class RadioButton : ToggleButton
@@ -203,7 +198,7 @@ namespace System.Windows.Controls
         internal void SetTextAndRaise(string text)
         {
             _text = text;
-            TextChanged?.Invoke(this, new TextChangedEventArgs { OriginalSource = this });
+            TextChanged?.Invoke(this, new TextChangedEventArgs());
         }
 
         public int SelectionStart { get; set; }

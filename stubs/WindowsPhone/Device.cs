@@ -71,7 +71,7 @@ namespace WindowsPhone
         {
             var page = Page;
             _tombstonedUri = page.Uri.OriginalString;
-            Run(() => page.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")) { NavigationMode = NavigationMode.New }));
+            Run(() => page.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New }));
             Run(() => PhoneApplicationService.Current.RaiseDeactivated());
             _tombstonedState = new Dictionary<string, object>(page.State);
             Pump();
@@ -96,7 +96,7 @@ namespace WindowsPhone
         public void Close()
         {
             var page = Page;
-            if (page != null) Run(() => page.NavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")) { NavigationMode = NavigationMode.Back }));
+            if (page != null) Run(() => page.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.Back }));
             Run(() => PhoneApplicationService.Current.RaiseClosing());
             Pump();
         }
@@ -152,7 +152,7 @@ namespace WindowsPhone
         {
             _manipulated = ElementUnderFinger = element;
             _fingerLast = point;
-            var args = new ManipulationStartedEventArgs { ManipulationContainer = element, ManipulationOrigin = point, OriginalSource = element };
+            var args = new ManipulationStartedEventArgs { ManipulationContainer = element, ManipulationOrigin = point };
             Run(() => Bubble(element, e => { e.RaiseManipulationStarted(args); return args.Handled; }));
             Pump();
         }
@@ -163,7 +163,7 @@ namespace WindowsPhone
             ElementUnderFinger = over;
             var args = new ManipulationDeltaEventArgs
             {
-                ManipulationContainer = _manipulated, ManipulationOrigin = point, OriginalSource = _manipulated,
+                ManipulationContainer = _manipulated, ManipulationOrigin = point,
                 DeltaManipulation = new ManipulationDelta { Translation = new Point(point.X - _fingerLast.X, point.Y - _fingerLast.Y) },
             };
             _fingerLast = point;
@@ -176,7 +176,7 @@ namespace WindowsPhone
         {
             var args = new ManipulationCompletedEventArgs
             {
-                ManipulationContainer = _manipulated, ManipulationOrigin = _fingerLast, OriginalSource = _manipulated,
+                ManipulationContainer = _manipulated, ManipulationOrigin = _fingerLast,
             };
             Run(() => Bubble(_manipulated, e => { e.RaiseManipulationCompleted(args); return args.Handled; }));
             ElementUnderFinger = _manipulated = null;
@@ -191,7 +191,7 @@ namespace WindowsPhone
             Release();
             var button = element as ButtonBase;
             if (button != null) Run(button.OnClick);
-            var args = new GestureEventArgs { OriginalSource = element };
+            var args = new GestureEventArgs();
             Run(() => Bubble(element, e => { e.RaiseTap(args); return args.Handled; }));
             Pump();
         }
@@ -202,7 +202,7 @@ namespace WindowsPhone
             Tap(element);
             Press(element);
             Release();
-            var args = new GestureEventArgs { OriginalSource = element };
+            var args = new GestureEventArgs();
             Run(() => Bubble(element, e => { e.RaiseDoubleTap(args); return args.Handled; }));
             Pump();
         }
@@ -241,7 +241,7 @@ namespace WindowsPhone
         public void PressKey(Key key)
         {
             var element = FocusManager.Focused as UIElement;
-            var args = new KeyEventArgs { Key = key, OriginalSource = element };
+            var args = new KeyEventArgs { Key = key };
             Run(() => Bubble(element, e => { e.RaiseKeyDown(args); return args.Handled; }));
             var textBox = element as TextBox;
             if (!args.Handled && textBox != null && key == Key.Back && (textBox.SelectionStart > 0 || textBox.SelectionLength > 0))

@@ -9,7 +9,7 @@ using System.Windows.Markup;
 
 namespace System.Windows.Media
 {
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { None }
 
     public struct Color
     {
@@ -35,13 +35,9 @@ namespace System.Windows.Media
         public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
     }
 
-    public abstract class Brush : DependencyObject
-    {
-        public double Opacity { get; set; } = 1.0;
-    }
+    public abstract class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
@@ -67,8 +63,7 @@ namespace System.Windows.Media
 
     public class FontFamily
     {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; private set; }
+        public FontFamily(string familyName) { }
     }
 
     public abstract class GeneralTransform : DependencyObject
@@ -91,7 +86,6 @@ namespace System.Windows.Media
         public double ScaleX { get; set; } = 1;
         public double ScaleY { get; set; } = 1;
         public double CenterX { get; set; }
-        public double CenterY { get; set; }
     }
 
     public class RotateTransform : Transform
@@ -105,7 +99,6 @@ namespace System.Windows.Media
     {
         public double TranslateX { get; set; }
         public double ScaleX { get; set; } = 1;
-        public double ScaleY { get; set; } = 1;
         public double CenterX { get; set; }
         public double CenterY { get; set; }
     }
@@ -124,11 +117,8 @@ namespace System.Windows.Media
         public double RadiusY { get; set; }
     }
 
-    /// <summary>Path markup, kept as its text.</summary>
-    public class PathGeometry : Geometry
-    {
-        internal string Markup;
-    }
+    /// <summary>Path markup; there is no renderer, so the figures are not kept.</summary>
+    public class PathGeometry : Geometry { }
 
     public abstract class ImageSource : DependencyObject { }
 
@@ -161,12 +151,7 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public class BitmapImage : BitmapSource
-    {
-        public BitmapImage() { }
-        public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-        public Uri UriSource { get; set; }
-    }
+    public class BitmapImage : BitmapSource { }
 
     public class WriteableBitmap : BitmapSource
     {

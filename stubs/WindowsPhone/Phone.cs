@@ -17,30 +17,19 @@ using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh, Reset }
+    public enum NavigationMode { New, Back }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        public object Content { get; private set; }
-        public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; internal set; }
     }
 
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        public Uri Uri { get; internal set; }
-        public NavigationMode NavigationMode { get; internal set; }
-    }
+    public class NavigatingCancelEventArgs : CancelEventArgs { }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Exception Exception { get; internal set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public sealed class NavigationContext
     {
@@ -59,8 +48,8 @@ namespace System.Windows.Navigation
 
 namespace Microsoft.Phone.Controls
 {
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum SupportedPageOrientation { Portrait = 1 }
+    public enum PageOrientation { Portrait = 1 }
 
     public class PhoneApplicationPage : UserControl
     {
@@ -120,17 +109,17 @@ namespace Microsoft.Phone.Controls
             var old = Content as PhoneApplicationPage;
             if (old != null)
             {
-                var navigating = new NavigatingCancelEventArgs { Uri = uri, NavigationMode = mode };
+                var navigating = new NavigatingCancelEventArgs();
                 old.NavigatingFrom(navigating);
                 if (navigating.Cancel) return;
-                old.NavigatedFrom(new NavigationEventArgs(page, uri) { NavigationMode = mode });
+                old.NavigatedFrom(new NavigationEventArgs { NavigationMode = mode });
                 if (mode == NavigationMode.New) _backStack.Push(old);
             }
             page.Uri = uri;
             page.NavigationService = new NavigationService(this);
             page.NavigationContext = new NavigationContext { QueryString = ParseQuery(uri) };
             Content = page;
-            var e = new NavigationEventArgs(page, uri) { NavigationMode = mode };
+            var e = new NavigationEventArgs { NavigationMode = mode };
             Navigated?.Invoke(this, e);
             page.NavigatedTo(e);
         }
@@ -191,7 +180,7 @@ namespace Microsoft.Phone.Controls
 
 namespace Microsoft.Phone.Shell
 {
-    public enum IdleDetectionMode { Enabled, Disabled }
+    public enum IdleDetectionMode { Disabled = 1 }
 
     public interface IApplicationBar
     {
@@ -204,7 +193,6 @@ namespace Microsoft.Phone.Shell
     {
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
-        public bool IsVisible { get; set; } = true;
     }
 
     public class ApplicationBarMenuItem
@@ -235,7 +223,6 @@ namespace Microsoft.Phone.Shell
         public PhoneApplicationService() { Current = this; }
         public static PhoneApplicationService Current { get; private set; }
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-        public IDictionary<string, object> State { get; } = new Dictionary<string, object>();
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;
@@ -293,7 +280,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Scheduler
 {
-    public enum RecurrenceInterval { None, Daily, Weekly, Monthly, EndOfMonth, Yearly }
+    public enum RecurrenceInterval { None, Daily }
 
     public abstract class ScheduledAction
     {
@@ -380,7 +367,7 @@ namespace Microsoft.Phone.Tasks
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
-    public enum MessageBoxIcon { None, Error, Warning, Alert }
+    public enum MessageBoxIcon { None }
 
     public static class Guide
     {

@@ -17,8 +17,6 @@ namespace System.Windows.Threading
 
         public void BeginInvoke(Action action) { Queue.Enqueue(action); }
 
-        public void BeginInvoke(Delegate d, params object[] args) { Queue.Enqueue(() => d.DynamicInvoke(args)); }
-
         internal void Reset()
         {
             Queue.Clear();
@@ -59,9 +57,9 @@ namespace System.Windows.Input
 {
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
 
-    public enum Key { None = 0, Back = 1, Enter = 3, Space = 9, Unknown = 255 }
+    public enum Key { Back = 1, Enter = 3 }
 
-    public enum InputScopeNameValue { Default = 0, Text = 49 }
+    public enum InputScopeNameValue { Text = 49 }
 
     public class InputScopeName
     {

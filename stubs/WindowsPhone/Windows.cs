@@ -1,5 +1,7 @@
-// A plain stand-in for the Windows Phone platform (Silverlight's System.Windows): only the members
-// that the app and its views use, with plain behaviour, so that the app runs headless here.
+// A plain stand-in for the Windows Phone platform's System.Windows (with the few types of
+// System.Windows.Resources, .Markup, .Ink and System.ComponentModel that the app names): only the
+// members that the app, its views and the rest of the stand-in use, with plain behaviour, so that
+// the app runs headless here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,20 +24,18 @@ namespace System.Windows
     {
         public PropertyMetadata(PropertyChangedCallback callback) { PropertyChangedCallback = callback; }
         public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
-        public PropertyMetadata(object defaultValue, PropertyChangedCallback callback) { DefaultValue = defaultValue; PropertyChangedCallback = callback; }
         public object DefaultValue { get; private set; }
         public PropertyChangedCallback PropertyChangedCallback { get; private set; }
     }
 
     public class DependencyProperty
     {
-        internal string Name;
         internal Type PropertyType;
         internal PropertyMetadata Metadata;
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return new DependencyProperty { Name = name, PropertyType = propertyType, Metadata = typeMetadata };
+            return new DependencyProperty { PropertyType = propertyType, Metadata = typeMetadata };
         }
 
         internal object DefaultValue
@@ -86,11 +86,11 @@ namespace System.Windows
     public enum Visibility { Visible, Collapsed }
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum TextWrapping { Wrap = 1, NoWrap = 2 }
-    public enum TextAlignment { Center, Left, Right, Justify }
+    public enum TextWrapping { Wrap = 1 }
+    public enum TextAlignment { Center }
     public enum GridUnitType { Auto, Pixel, Star }
     public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1, Cancel = 2 }
 
     public struct Point
     {
@@ -158,7 +158,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public class SizeChangedEventArgs : RoutedEventArgs
@@ -221,8 +220,8 @@ namespace System.Windows
         internal void RaiseManipulationDelta(ManipulationDeltaEventArgs e) { ManipulationDelta?.Invoke(this, e); }
         internal void RaiseManipulationCompleted(ManipulationCompletedEventArgs e) { ManipulationCompleted?.Invoke(this, e); }
         internal void RaiseKeyDown(KeyEventArgs e) { KeyDown?.Invoke(this, e); }
-        internal void RaiseGotFocus() { GotFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
-        internal void RaiseLostFocus() { LostFocus?.Invoke(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal void RaiseGotFocus() { GotFocus?.Invoke(this, new RoutedEventArgs()); }
+        internal void RaiseLostFocus() { LostFocus?.Invoke(this, new RoutedEventArgs()); }
 
         public bool CaptureMouse() { return true; }
         public void ReleaseMouseCapture() { }
@@ -254,7 +253,6 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public object Tag { get; set; }
-        public string Name { get; set; }
         public Style Style { get; set; }
         public ResourceDictionary Resources { get; } = new ResourceDictionary { FallsBackToApplication = true };
 
@@ -295,7 +293,7 @@ namespace System.Windows
                 if (!fe._isLoaded)
                 {
                     fe._isLoaded = true;
-                    fe.Loaded?.Invoke(fe, new RoutedEventArgs { OriginalSource = fe });
+                    fe.Loaded?.Invoke(fe, new RoutedEventArgs());
                 }
                 if (previous.Width != width || previous.Height != height)
                     fe.SizeChanged?.Invoke(fe, new SizeChangedEventArgs());
@@ -379,11 +377,6 @@ namespace System.Windows
 
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText)
-        {
-            return Show(messageBoxText, string.Empty, MessageBoxButton.OK);
-        }
-
         /// <summary>Takes the answer the device was told to give: a button index, or none (Back).</summary>
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
         {

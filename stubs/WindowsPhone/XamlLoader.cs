@@ -8,11 +8,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 
 namespace System.Windows
@@ -87,10 +85,9 @@ namespace System.Windows
                 }
                 if (name.NamespaceName == XamlNs)
                 {
-                    if (name.LocalName == "Name") Register(attribute.Value, target);
+                    if (name.LocalName == "Name") _names[attribute.Value] = target;
                     continue;
                 }
-                if (name.LocalName == "Name") Register(attribute.Value, target);
                 if (name.LocalName.Contains('.')) { SetAttached(target, XName.Get(name.LocalName, element.GetDefaultNamespace().NamespaceName), attribute.Value); continue; }
                 var ev = type.GetEvent(name.LocalName);
                 if (ev != null)
@@ -102,8 +99,6 @@ namespace System.Windows
                 property.SetValue(target, Value(attribute.Value, property.PropertyType));
             }
 
-            var text = string.Concat(element.Nodes().OfType<XText>().Select(t => t.Value)).Trim();
-            if (text.Length > 0) SetContent(target, text);
             foreach (var child in element.Elements())
             {
                 var dot = child.Name.LocalName.IndexOf('.');
@@ -121,13 +116,6 @@ namespace System.Windows
             _building.RemoveAt(_building.Count - 1);
         }
 
-        void Register(string name, object target)
-        {
-            _names[name] = target;
-            var element = target as FrameworkElement;
-            if (element != null && element != _root) element.Name = name;
-        }
-
         static PropertyInfo GetProperty(Type type, string name)
         {
             var property = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.Name == name)
@@ -141,11 +129,6 @@ namespace System.Windows
             var attribute = (ContentPropertyAttribute)target.GetType().GetCustomAttributes(typeof(ContentPropertyAttribute), true).FirstOrDefault();
             if (attribute == null) throw new InvalidOperationException(target.GetType().Name + " takes no content");
             var property = GetProperty(target.GetType(), attribute.Name);
-            if (value is string && property.PropertyType != typeof(string) && property.PropertyType != typeof(object))
-            {
-                if (target is TextBlock) { ((TextBlock)target).Text = (string)value; return; }
-                throw new InvalidOperationException(target.GetType().Name + " takes no text");
-            }
             if (property.CanWrite && (property.PropertyType.IsInstanceOfType(value)))
                 property.SetValue(target, value);
             else
@@ -161,9 +144,7 @@ namespace System.Windows
                 dictionary[key] = value;
                 return;
             }
-            var list = collection as IList;
-            if (list != null) { list.Add(value); return; }
-            collection.GetType().GetMethod("Add").Invoke(collection, new[] { value });
+            ((IList)collection).Add(value);
         }
 
         void SetAttached(object target, XName name, string text)
@@ -201,7 +182,7 @@ namespace System.Windows
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
             if (type == typeof(string) || type == typeof(object)) return text;
-            if (type == typeof(double)) return text == "Auto" ? double.NaN : double.Parse(text, Invariant);
+            if (type == typeof(double)) return double.Parse(text, Invariant);
             if (type == typeof(int)) return int.Parse(text, Invariant);
             if (type == typeof(bool)) return bool.Parse(text);
             if (type.IsEnum) return Enum.Parse(type, text, true);
@@ -210,34 +191,25 @@ namespace System.Windows
             if (type == typeof(Thickness))
             {
                 var n = Numbers(text);
-                return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
+                return n.Length == 1 ? new Thickness(n[0]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
             if (type == typeof(Point)) { var n = Numbers(text); return new Point(n[0], n[1]); }
             if (type == typeof(Rect)) { var n = Numbers(text); return new Rect(n[0], n[1], n[2], n[3]); }
             if (type == typeof(GridLength))
             {
                 if (text == "Auto") return GridLength.Auto;
-                if (text.EndsWith("*", StringComparison.Ordinal)) return new GridLength(text == "*" ? 1 : double.Parse(text.TrimEnd('*'), Invariant), GridUnitType.Star);
+                if (text == "*") return new GridLength(1, GridUnitType.Star);
                 return new GridLength(double.Parse(text, Invariant));
             }
-            if (type == typeof(TimeSpan)) return TimeSpan.Parse(text, Invariant);
-            if (type == typeof(Duration))
-            {
-                if (text == "Forever") return Duration.Forever;
-                if (text == "Automatic") return Duration.Automatic;
-                return new Duration(TimeSpan.Parse(text, Invariant));
-            }
-            if (type == typeof(KeyTime)) return KeyTime.FromTimeSpan(TimeSpan.Parse(text, Invariant));
+            if (type == typeof(Duration)) return new Duration(TimeSpan.Parse(text, Invariant));
             if (type == typeof(RepeatBehavior))
             {
                 if (text == "Forever") return RepeatBehavior.Forever;
                 throw new InvalidOperationException("Only a Forever RepeatBehavior is supported");
             }
             if (type == typeof(Uri)) return new Uri(text, UriKind.RelativeOrAbsolute);
-            if (type == typeof(ImageSource)) return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
-            if (type == typeof(FontFamily)) return new FontFamily(text);
             if (type == typeof(PropertyPath)) return new PropertyPath(text);
-            if (type == typeof(Geometry)) return new PathGeometry { Markup = text };
+            if (type == typeof(Geometry)) return new PathGeometry();
             throw new InvalidOperationException("Cannot convert \"" + text + "\" to " + type.Name);
         }
 
@@ -246,7 +218,6 @@ namespace System.Windows
             if (text.StartsWith("#", StringComparison.Ordinal))
             {
                 var hex = text.Substring(1);
-                if (hex.Length == 6) hex = "FF" + hex;
                 var argb = uint.Parse(hex, NumberStyles.HexNumber, Invariant);
                 return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
             }

@@ -22,7 +22,7 @@ using System.Runtime.InteropServices;
 // The following GUID is for the ID of the typelib if this project is exposed to COM
 [assembly: Guid("61103764-fc99-4f9d-9e4f-39146e951e81")]
 
-// The version comes from AppVersionInfo (src/AppVersionInfo.cs), shared with the About page.
+// The version comes from AppVersionInfo (src/AppVersionInfo.cs).
 [assembly: AssemblyVersion(AppVersionInfo.FourPartVersion)]
 [assembly: AssemblyFileVersion(AppVersionInfo.FourPartVersion)]
 [assembly: NeutralResourcesLanguageAttribute("en-US")]
