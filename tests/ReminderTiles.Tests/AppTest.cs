@@ -1,5 +1,6 @@
 using System;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Reflection;
 using ReminderTiles;
 using WindowsPhone;
@@ -54,6 +55,12 @@ namespace ReminderTiles.Tests
     static class PageExtensions
     {
         public static TileThumbnail Thumbnail(this MainPage page, int index) { return page.Thumbnails()[index]; }
+
+        /// <summary>The palette's chip for that paint.</summary>
+        public static PaintChip Chip(this MainPage page, int paintIndex)
+        {
+            return ((ITileEditorSite)page).ColorChooserPanel.PaintChipParent.Children.OfType<PaintChip>().Single(c => (string)c.Tag == paintIndex.ToString());
+        }
 
         public static TileThumbnail[] Thumbnails(this MainPage page)
         {

@@ -20,11 +20,6 @@ namespace ReminderTiles.Tests
 
         static bool IsPaletteShown(MainPage page) { return ((ITileEditorSite)page).ColorChooserPanel.Opacity == 1; }
 
-        static PaintChip Chip(MainPage page, int index)
-        {
-            return ((ITileEditorSite)page).ColorChooserPanel.PaintChipParent.Children.OfType<PaintChip>().Single(c => (string)c.Tag == index.ToString());
-        }
-
         static TextBox[] TextBoxes(MainPage page)
         {
             var e = page.TheTileEditor;
@@ -192,9 +187,9 @@ namespace ReminderTiles.Tests
             Device.Tap(page.LineColorChooserButton);
             Assert.True(IsPaletteShown(page));
 
-            Device.Press(Chip(page, 3));
+            Device.Press(page.Chip(3));
             Assert.Equal(3, Tile(0).GetLine(2).PaintIndex);
-            Device.Move(Chip(page, 5), new Point(100, 0));
+            Device.Move(page.Chip(5), new Point(100, 0));
             Device.Release();
 
             Assert.False(IsPaletteShown(page));
@@ -208,7 +203,7 @@ namespace ReminderTiles.Tests
 
             Device.DoubleTap(page.TheTileEditor.Line4Selector);
             Assert.True(IsPaletteShown(page));
-            Device.Press(Chip(page, 1));
+            Device.Press(page.Chip(1));
             Device.Release();
 
             Assert.Equal(new[] { 10, 10, 10, 10, 1, 10 }, Paints(0));
@@ -229,7 +224,7 @@ namespace ReminderTiles.Tests
             Assert.Equal(severalColours ? new[] { "更改瓷砖为单色?" } : new string[0], WindowsPhone.Device.MessageBoxes.Select(m => m[0]));
             Assert.Equal(opens, IsPaletteShown(page));
             if (!opens) return;
-            Device.Press(Chip(page, 6));
+            Device.Press(page.Chip(6));
             Device.Release();
             Assert.Equal(new[] { 6, 6, 6, 6, 6, 6 }, Paints(0));
             Assert.False(IsPaletteShown(page));
@@ -242,7 +237,7 @@ namespace ReminderTiles.Tests
 
             Device.DoubleTap(page.Thumbnail(3));
             Assert.True(IsPaletteShown(page));
-            Device.Press(Chip(page, 2));
+            Device.Press(page.Chip(2));
             Device.Release();
 
             Assert.Equal(new[] { 2, 2, 2, 2, 2, 2 }, Paints(3));

@@ -23,13 +23,8 @@ namespace ReminderTiles.Tests
             Device.Tap(page.LineColorChooserButton);
             var palette = ((ITileEditorSite)page).ColorChooserPanel;
             Device.Tap(palette.EditColorButton);
-            Device.Tap(Chip(page, paintIndex));
+            Device.Tap(page.Chip(paintIndex));
             return (PaintEditorPage)Device.Page;
-        }
-
-        static PaintChip Chip(MainPage page, int paintIndex)
-        {
-            return ((ITileEditorSite)page).ColorChooserPanel.PaintChipParent.Children.OfType<PaintChip>().Single(c => (string)c.Tag == paintIndex.ToString());
         }
 
         static IEnumerable<Clock> Clocks(MainPage page)
@@ -67,7 +62,7 @@ namespace ReminderTiles.Tests
             Assert.IsType<MainPage>(Device.Page);
             Assert.Equal(edited, Model.Current.GetPaint(3));
             Assert.Equal(edited.Color, ((SolidColorBrush)page.TheTileEditor.Line0Grid.Background).Color);
-            Assert.Equal(edited.Color, Chip(page, 3).Color);
+            Assert.Equal(edited.Color, page.Chip(3).Color);
             Assert.NotSame(thumbnailImage, page.Thumbnail(0).TheImage.Source);
 
             mixer = OpenPaintEditor(page, 3).ThePaintMixer;
