@@ -210,10 +210,14 @@ namespace WindowsPhone
         /// <summary>Taps the app bar button or menu item with that text; a disabled one does nothing.</summary>
         public void ClickAppBar(string text)
         {
-            var bar = Page.ApplicationBar;
-            var item = bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).Single(i => i.Text == text);
+            var item = AppBarItems(Page.ApplicationBar).Single(i => i.Text == text);
             if (item.IsEnabled) Run(item.RaiseClick);
             Pump();
+        }
+
+        static IEnumerable<ApplicationBarMenuItem> AppBarItems(IApplicationBar bar)
+        {
+            return bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>());
         }
 
         public void Focus(Control control)
@@ -227,14 +231,16 @@ namespace WindowsPhone
         {
             Focus(textBox);
             foreach (var c in text)
-                Run(() =>
-                {
-                    var start = textBox.SelectionStart;
-                    var newText = textBox.Text.Remove(start, textBox.SelectionLength).Insert(start, c.ToString());
-                    textBox.Select(start + 1, 0);
-                    textBox.SetTextAndRaise(newText);
-                });
+                Run(() => Edit(textBox, textBox.SelectionStart, textBox.SelectionLength, c.ToString()));
             Pump();
+        }
+
+        /// <summary>Replaces that part of the text box's text, leaves the caret after it and raises TextChanged.</summary>
+        static void Edit(TextBox textBox, int start, int length, string insert)
+        {
+            var newText = textBox.Text.Remove(start, length).Insert(start, insert);
+            textBox.Select(start + insert.Length, 0);
+            textBox.SetTextAndRaise(newText);
         }
 
         /// <summary>Presses a key on the focused element; unhandled, Back deletes before the caret in a text box.</summary>
@@ -247,10 +253,8 @@ namespace WindowsPhone
             if (!args.Handled && textBox != null && key == Key.Back && (textBox.SelectionStart > 0 || textBox.SelectionLength > 0))
                 Run(() =>
                 {
-                    var start = textBox.SelectionLength > 0 ? textBox.SelectionStart : textBox.SelectionStart - 1;
-                    var newText = textBox.Text.Remove(start, textBox.SelectionLength > 0 ? textBox.SelectionLength : 1);
-                    textBox.Select(start, 0);
-                    textBox.SetTextAndRaise(newText);
+                    if (textBox.SelectionLength > 0) Edit(textBox, textBox.SelectionStart, textBox.SelectionLength, string.Empty);
+                    else Edit(textBox, textBox.SelectionStart - 1, 1, string.Empty);
                 });
             Pump();
         }
@@ -322,7 +326,7 @@ namespace WindowsPhone
             flush();
             var bar = Page == null ? null : Page.ApplicationBar;
             if (bar != null)
-                lines.Add(string.Join(" ", bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).Select(i => "[" + i.Text + "]")));
+                lines.Add(string.Join(" ", AppBarItems(bar).Select(i => "[" + i.Text + "]")));
             return string.Join(Environment.NewLine, lines);
         }
 
