@@ -12,6 +12,7 @@ namespace ReminderTiles
     public partial class AboutPage : PhoneApplicationPage
     {
         private static readonly Brush LinkHighlightColor = new SolidColorBrush(Color.FromArgb(150, 255, 255, 0));
+        private bool _areHandlersAttached;
 
         // Constructor
         public AboutPage()
@@ -30,8 +31,12 @@ namespace ReminderTiles
             // signal that the instrument is ringing, causing the bell to do a wee little ringing motion; reset when the user taps the version number
             TheBell.IsRinging = true;
 
-            // These handlers are attached on every navigation to the page and never removed, so
-            // returning to the page adds another copy of each one.
+            // These handlers are attached on the first navigation to the page only, so returning
+            // to the page does not add another copy of each one.
+            if (_areHandlersAttached)
+                return;
+            _areHandlersAttached = true;
+
             VersionTextBlock.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
             {
                 TheBell.IsRinging = false;

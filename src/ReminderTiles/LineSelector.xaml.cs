@@ -31,7 +31,7 @@ namespace ReminderTiles {
     public LineSelector() {
       InitializeComponent();
       // Set after InitializeComponent, because UpdateUI touches ControlPath.
-      Brush = (Brush)Resources["PhoneForegroundBrush"];
+      Brush = (Brush)Application.Current.Resources["PhoneForegroundBrush"];
     }
 
     private void UpdateUI() {

@@ -510,7 +510,7 @@ namespace ReminderTiles
                 panelInfo.FireLoaded();
 
                 if (panel is ColorChooserPanel || panel is ReminderPanel)
-                    panel.Background = (Brush)Resources["PhoneChromeBrush"];
+                    panel.Background = (Brush)Application.Current.Resources["PhoneChromeBrush"];
             };
 
             _allPanels.Add(panelInfo);
@@ -627,10 +627,14 @@ namespace ReminderTiles
                 return panelInfo != null && panelInfo.Transform != null;
             }
 
+            /// <summary>
+            /// Called on every measured layout pass; the handlers run on the first one only.
+            /// </summary>
             public void FireLoaded()
             {
                 if (Loaded != null)
                     Loaded(this, EventArgs.Empty);
+                Loaded = null;
             }
         }
 

@@ -148,9 +148,12 @@ namespace ReminderTiles
 
             MoveSliderThumb(0, true);
             UpdateSliderThumbDepthTransforms(null, 0);
-            // This writes the slider's percent, now 0, back to the selected tube. It requires a
-            // tube to have been selected first.
-            _selectedPaintTube.UsedPercent = _sliderPercent;
+            // This writes the slider's percent, now 0, back to the selected tube, if one has been
+            // selected yet.
+            if (_selectedPaintTube != null)
+            {
+                _selectedPaintTube.UsedPercent = _sliderPercent;
+            }
 
             // An empty mixture is reported as white, the same as in UpdateSampleColor.
             _paintColor = Colors.White;
@@ -195,12 +198,17 @@ namespace ReminderTiles
 
             set
             {
+                // A timer replaced here, or dropped by assigning null, is stopped first, so only
+                // one goal seek ticks.
+                if (_goalSeekTimer != null)
+                {
+                    _goalSeekTimer.Stop();
+                }
+
                 if (value != null)
                 {
                     _targetColor = value.Value;
-                    // Each non-null assignment makes a new timer. A timer replaced here, or
-                    // dropped by assigning null, is not stopped here, so PerformGoalSeekStep has
-                    // to return early once _goalSeekTimer no longer refers to a live goal seek.
+                    // Each non-null assignment makes a new timer.
                     _goalSeekTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1) };
                     _goalSeekTimer.Tick += delegate { PerformGoalSeekStep(); };
                     StartGoalSeekIfEnabled();
@@ -244,10 +252,10 @@ namespace ReminderTiles
             }
 
             var paintMixture = PaintMixture;
-            // The tube's Tag is its index in _paintTubes, set in the constructor. The mixture is
-            // written back only when GetCloserTo reports a change, which avoids needless sample
-            // updates and change events.
-            if (paintMixture.GetCloserTo(TargetColor.Value, 100, (int)_selectedPaintTube.Tag))
+            // The tube's Tag is its index in _paintTubes, set in the constructor; before any tube
+            // is selected no paint is kept fixed. The mixture is written back only when
+            // GetCloserTo reports a change, which avoids needless sample updates and change events.
+            if (paintMixture.GetCloserTo(TargetColor.Value, 100, _selectedPaintTube != null ? (int)_selectedPaintTube.Tag : -1))
             {
                 PaintMixture = paintMixture;
             }
@@ -407,10 +415,14 @@ namespace ReminderTiles
             var paintStream = _paintStreams[color];
             paintStream.Opacity = 1;
             // Stopping the previous hide animation means the last stream touched is the one that
-            // fades. An earlier stream stays at whatever opacity the stopped animation left it.
+            // fades. A stopped storyboard raises no Completed, so the other streams are hidden here.
             if (_hidePaintStreamStoryboard != null)
             {
                 _hidePaintStreamStoryboard.Stop();
+                foreach (var otherPaintStream in _paintStreams.Values.Where(stream => stream != paintStream))
+                {
+                    otherPaintStream.Opacity = 0;
+                }
             }
 
             _hidePaintStreamStoryboard = new Storyboard();

@@ -245,7 +245,7 @@ namespace ReminderTiles
         /// </summary>
         public bool GetCloserTo(Color targetColor, byte maxPaint, int excludePaintIndex = -1)
         {
-            var currentError = Util.GetColorDifference(Color, targetColor);
+            var currentError = CalculateError(targetColor);
             var newError = GetCloserTo(targetColor, maxPaint, excludePaintIndex, currentError);
             return newError != currentError;
         }

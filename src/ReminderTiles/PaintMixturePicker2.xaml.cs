@@ -78,9 +78,8 @@ namespace ReminderTiles
         public void SetPaintMixture(PaintMixture paint)
         {
             // A blank mixture keeps its current Color; setting IsBlank paints the chip white.
-            if (paint.IsBlank)
-                IsBlank = true;
-            else
+            IsBlank = paint.IsBlank;
+            if (!paint.IsBlank)
                 Color = paint.Color;
         }
 

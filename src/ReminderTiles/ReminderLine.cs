@@ -229,7 +229,7 @@ namespace ReminderTiles
 					// This can throw if it was scheduled
 					ScheduledActionService.Replace(reminder);
 				}
-				catch (InvalidOperationException) { }
+				catch (InvalidOperationException) { reminder = GetReminder(); }
 			}
 			else
 			{
@@ -237,8 +237,8 @@ namespace ReminderTiles
 				ScheduledActionService.Add(reminder);
 			}
 
-			// The cached info is read back from the reminder object whether or not the scheduler
-			// call went through.
+			// The cached info is read back from the reminder that the scheduler holds: the new one,
+			// or its own when Replace failed.
 			_reminderInfo = Model.GetReminderInfo(reminder);
 		}
 		private void InternalClearReminder()

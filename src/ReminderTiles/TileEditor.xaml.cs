@@ -367,14 +367,20 @@ namespace ReminderTiles
 			switch (newEditMode) {
 			// Picking a single tile colour replaces every line colour, so a tile with more than
 			// one paint asks first. Any answer other than the first button leaves the mode
-			// unchanged.
+			// unchanged, except that a reminder edit, committed and hidden above, ends as
+			// LineSelected.
 			case EditMode.TileColor:
 				{
 					var symmetry = _tile.PaintIndices;
 					if (symmetry.Length > 1) {
 						var result = Util.ShowCustomMessageBox("更改瓷砖为单色?", string.Format("这个瓷砖有{0}种颜色.  更改为1种颜色吗?", symmetry.Length), new [] { "确认", "取消" });
-						if (result != 0)
+						if (result != 0) {
+							if (_editMode == EditMode.LineReminder) {
+								_editMode = EditMode.LineSelected;
+								UpdateUiFromModel(_selectedLine);
+							}
 							return;
+						}
 					}
 				}
 				_site.ColorChooserPanel.SetChooserTarget(_tile, null);

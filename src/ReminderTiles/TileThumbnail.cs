@@ -62,7 +62,7 @@ namespace ReminderTiles
 					_isSelected = value;
 
 					if (_isSelected)
-						LayoutRoot.BorderBrush = (System.Windows.Media.Brush)Resources["PhoneAccentBrush"];
+						LayoutRoot.BorderBrush = (System.Windows.Media.Brush)System.Windows.Application.Current.Resources["PhoneAccentBrush"];
 					else
 						LayoutRoot.BorderBrush = null;
 				}

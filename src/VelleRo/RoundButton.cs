@@ -221,11 +221,11 @@ namespace VelleRo
 
         private void UpdateBitmaps()
         {
-            // A null path, a bad URI or a missing resource each clears the image but keeps any
-            // earlier pressed and disabled bitmaps.
+            // A null path, a bad URI or a missing resource each clears the image and the bitmaps,
+            // so SelectIconImage does not put an earlier icon back.
             if (ImagePath == null)
             {
-                _image.Source = null;
+                _image.Source = _unpressedBitmap = _pressedBitmap = _disabledBitmap = null;
                 return;
             }
             Uri imageUri;
@@ -235,17 +235,20 @@ namespace VelleRo
             }
             catch (UriFormatException)
             {
-                _image.Source = null;
+                _image.Source = _unpressedBitmap = _pressedBitmap = _disabledBitmap = null;
                 return;
             }
             var streamResource = Application.GetResourceStream(imageUri);
             if (streamResource == null)
             {
-                _image.Source = null;
+                _image.Source = _unpressedBitmap = _pressedBitmap = _disabledBitmap = null;
                 return;
             }
             var image = new BitmapImage();
-            image.SetSource(streamResource.Stream);
+            using (var stream = streamResource.Stream)
+            {
+                image.SetSource(stream);
+            }
             _unpressedBitmap = new WriteableBitmap(image);
 
             bool invert;
@@ -350,9 +353,8 @@ namespace VelleRo
         private void ShowButtonAsPressed(bool pressed)
         {
             // The current image, not a flag, tells whether the button looks pressed. In reversed
-            // mode that image is the resting look, so a press at rest is seen as already pressed,
-            // and no lift or swap happens.
-            var isPressed = ReferenceEquals(_image.Source, _pressedBitmap);
+            // mode the pressed look is the unpressed bitmap.
+            var isPressed = ReferenceEquals(_image.Source, IsReversed ? _unpressedBitmap : _pressedBitmap);
             if (pressed != isPressed)
             {
                 if (pressed)

@@ -92,6 +92,17 @@ namespace WindowsPhone
             Pump();
         }
 
+        /// <summary>The user leaves the app, as for a task it opened, and comes back while its process is kept: the page is left, Deactivated, Activated, and the same page navigated to again.</summary>
+        public void SwitchAwayAndBack()
+        {
+            var page = Page;
+            Run(() => page.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New }));
+            Run(() => PhoneApplicationService.Current.RaiseDeactivated());
+            Run(() => PhoneApplicationService.Current.RaiseActivated());
+            Run(() => page.NavigatedTo(new NavigationEventArgs { NavigationMode = NavigationMode.Back }));
+            Pump();
+        }
+
         /// <summary>Closes the app as Back on its first page does: the page is left, then Closing.</summary>
         public void Close()
         {

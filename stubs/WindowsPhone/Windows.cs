@@ -173,19 +173,15 @@ namespace System.Windows
 
     public class Style { }
 
-    /// <summary>Keyed resources; a key an element's dictionary lacks is looked up in the application's.</summary>
+    /// <summary>Keyed resources; as on the phone, the indexer reads this dictionary alone and gives null for a key it lacks.</summary>
     public class ResourceDictionary : Dictionary<object, object>
     {
-        internal bool FallsBackToApplication;
-
         public new object this[object key]
         {
             get
             {
                 object value;
-                if (TryGetValue(key, out value)) return value;
-                if (FallsBackToApplication && Application.Current != null) return Application.Current.Resources[key];
-                return null;
+                return TryGetValue(key, out value) ? value : null;
             }
             set { base[key] = value; }
         }
@@ -254,7 +250,7 @@ namespace System.Windows
         public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
         public object Tag { get; set; }
         public Style Style { get; set; }
-        public ResourceDictionary Resources { get; } = new ResourceDictionary { FallsBackToApplication = true };
+        public ResourceDictionary Resources { get; } = new ResourceDictionary();
 
         public event RoutedEventHandler Loaded;
         public event SizeChangedEventHandler SizeChanged;

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Windows;
 using Xunit;
 
 namespace ReminderTiles.Tests
@@ -22,6 +23,7 @@ namespace ReminderTiles.Tests
             Assert.Same(Model.Current.GetTile(tile), page.TheTileEditor.Tile);
             Assert.True(page.Thumbnail(tile).IsSelected);
             Assert.Equal(1, page.Thumbnails().Count(t => t.IsSelected));
+            Assert.Same(Application.Current.Resources["PhoneAccentBrush"], page.Thumbnail(tile).LayoutRoot.BorderBrush);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using Microsoft.Phone.Shell;
 using Xunit;
 
@@ -134,6 +135,7 @@ namespace ReminderTiles.Tests
             Device.Tap(page.MoveLineUpButton);
             Assert.Equal(new[] { "b", "a", "c", "", "", "" }, Texts(0));
             Assert.True(page.TheTileEditor.Line0Selector.IsSelected);
+            Assert.Same(Application.Current.Resources["PhoneForegroundBrush"], page.TheTileEditor.Line0Selector.ControlPath.Fill);
             Assert.False(page.MoveLineUpButton.IsEnabled);
 
             Device.Tap(page.MoveLineDownButton);
@@ -186,6 +188,13 @@ namespace ReminderTiles.Tests
             Device.Tap(page.TheTileEditor.Line2Selector);
             Device.Tap(page.LineColorChooserButton);
             Assert.True(IsPaletteShown(page));
+            var palette = ((ITileEditorSite)page).ColorChooserPanel;
+            Assert.Same(Application.Current.Resources["PhoneChromeBrush"], palette.Background);
+            Device.Tap(palette.EditColorButton); // waiting for a chip to edit, the button shows reversed
+            Device.Press(palette.EditColorButton);
+            Assert.Equal(-6, ((TranslateTransform)palette.EditColorButton.RenderTransform).Y);
+            Device.Release();
+            Device.Tap(palette.EditColorButton);
 
             Device.Press(page.Chip(3));
             Assert.Equal(3, Tile(0).GetLine(2).PaintIndex);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Phone.Controls;
@@ -40,6 +41,8 @@ namespace ReminderTiles.Tests
             var original = Model.Current.GetPaint(3);
             var editor = OpenPaintEditor(page, 3);
             var mixer = editor.ThePaintMixer;
+            var editPaint = typeof(ColorChooserPanel).GetField("EditPaint", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Single(((Delegate)editPaint.GetValue(((ITileEditorSite)page).ColorChooserPanel)).GetInvocationList());
 
             Assert.Equal("更改涂料 #4", editor.PageTitleTextBlock.Text);
             Assert.Equal(original, mixer.PaintMixture);
@@ -75,6 +78,19 @@ namespace ReminderTiles.Tests
 
             Assert.IsType<MainPage>(Device.Page);
             Assert.Equal(edited, Model.Current.GetPaint(3));
+
+            // Paint 13 starts blank; mixed, then cleared, its chip shows blank again.
+            mixer = OpenPaintEditor(page, 13).ThePaintMixer;
+            Device.Press(mixer.BlueTube.LayoutRoot);
+            Device.Move(mixer.BlueTube.LayoutRoot, new Point(40, 0));
+            Device.Release();
+            Device.Back();
+            Assert.Equal(0, page.Chip(13).BlankTextBlock.Opacity);
+            OpenPaintEditor(page, 13);
+            Device.ClickAppBar("清除");
+            Device.Back();
+            Assert.Equal(1, page.Chip(13).BlankTextBlock.Opacity);
+            Assert.Equal(Colors.White, page.Chip(13).Color);
         }
 
         [Fact]
@@ -144,6 +160,11 @@ namespace ReminderTiles.Tests
             Assert.All(emails, e => Assert.Equal("support@northwind.example", e.To));
             Assert.All(emails, e => Assert.Contains("version 1.1.1", e.Body));
             Assert.IsType<MarketplaceReviewTask>(Device.OpenedTasks.Last());
+
+            // Back from a task on the same page, one tap still opens one task.
+            Device.SwitchAwayAndBack();
+            Device.Tap(about.ReportProblemButton);
+            Assert.Equal(7, Device.OpenedTasks.Count);
         }
 
         [Theory]
@@ -223,19 +244,42 @@ namespace ReminderTiles.Tests
         }
 
         [Theory]
-        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 30 }, PaintMixture.RedIndex, true)]
-        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 30 }, PaintMixture.WhiteIndex, true)]
-        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 0 }, -1, false)]
-        public void AGoalSeekStepMovesOnlyTheAllowedPaintsAndReportsWhetherItGotCloser(byte[] paints, int excluded, bool moved)
+        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 30 }, PaintMixture.RedIndex, 255, 0, 0, true)]
+        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 30 }, PaintMixture.WhiteIndex, 255, 0, 0, true)]
+        [InlineData(new byte[] { 10, 0, 0, 0, 0, 0, 0, 0 }, -1, 255, 0, 0, false)]
+        // The mixture's byte colour is further from the target than its exact colour, which no step betters.
+        [InlineData(new byte[] { 1, 0, 0, 4, 0, 4, 0, 5 }, PaintMixture.RedIndex, 184, 238, 165, false)]
+        public void AGoalSeekStepMovesOnlyTheAllowedPaintsAndReportsWhetherItGotCloser(byte[] paints, int excluded, byte r, byte g, byte b, bool moved)
         {
+            var target = Color.FromArgb(255, r, g, b);
             var mixture = PaintMixture.FromPaints(paints);
-            var before = Util.GetColorDifference(mixture.Color, Colors.Red);
+            var before = Util.GetColorDifference(mixture.Color, target);
 
-            Assert.Equal(moved, mixture.GetCloserTo(Colors.Red, 100, excluded));
+            Assert.Equal(moved, mixture.GetCloserTo(target, 100, excluded));
 
-            Assert.Equal(moved, Util.GetColorDifference(mixture.Color, Colors.Red) < before);
+            Assert.Equal(moved, Util.GetColorDifference(mixture.Color, target) < before);
             if (excluded >= 0)
                 Assert.Equal(paints[excluded], mixture.Paints[excluded]);
+        }
+
+        [Fact]
+        public void AMixerClearsBeforeAnyTubeIsChosenAndAReplacedTargetColourSeeksOneStepATick()
+        {
+            Launch();
+            var mixer = new PaintMixer();
+            mixer.ClearPaintMixture();
+            Assert.True(mixer.PaintMixture.IsBlank);
+
+            mixer.PaintMixture = Model.GetDefaultPaint(3);
+            Device.Pump(); // the white tube is chosen, and goal seeking keeps it fixed
+            var oneStep = mixer.PaintMixture;
+            oneStep.GetCloserTo(Colors.Blue, 100, PaintMixture.WhiteIndex);
+            mixer.TargetColor = Colors.Red;
+            mixer.TargetColor = Colors.Blue;
+            Device.Pump(1);
+
+            Assert.Equal(oneStep, mixer.PaintMixture);
+            mixer.TargetColor = null;
         }
 
         // The rules the settings pickers rest on.
