@@ -92,12 +92,11 @@ namespace WindowsPhone
             Pump();
         }
 
-        /// <summary>The user leaves the app, as for a task it opened, and comes back while its process is kept: the page is left, Deactivated, Activated, and the same page navigated to again.</summary>
+        /// <summary>The user leaves the app, as for a task it opened, and comes back while its process is kept: left as Deactivate leaves it, then Activated, and the same page navigated to again.</summary>
         public void SwitchAwayAndBack()
         {
             var page = Page;
-            Run(() => page.NavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.New }));
-            Run(() => PhoneApplicationService.Current.RaiseDeactivated());
+            Deactivate();
             Run(() => PhoneApplicationService.Current.RaiseActivated());
             Run(() => page.NavigatedTo(new NavigationEventArgs { NavigationMode = NavigationMode.Back }));
             Pump();
