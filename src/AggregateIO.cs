@@ -1,3 +1,55 @@
+using System;
+
+/// <summary>
+/// Per-type reader and writer for an aggregate; its Id is its position in the array passed to
+/// InitializeArray.
+/// </summary>
+public abstract class AggregateIO
+{
+    public AggregateReader Read { get; protected set; }
+    public string Name { get; protected set; }
+    public bool HasKeys { get; protected set; }
+    public Type KeyType { get; protected set; }
+
+    public int Id
+    {
+        get
+        {
+            // Zero means InitializeArray never assigned this instance an id, so it cannot be
+            // written or read.
+            if (_id > 0)
+                return _id;
+            else
+                throw new InvalidOperationException(string.Format("AggregateIO.InitializeArray wasn't called, or the array didn't include {0}", GetType()));
+        }
+    }
+
+    /// <summary>
+    /// Gives each entry the id (index + 1); null slots leave that id unused and reserved.
+    /// </summary>
+    public static void InitializeArray(AggregateIO[] array)
+    {
+        for (int id = 0; id < array.Length; id++)
+        {
+            int aggregateId = id + 1;
+            AggregateIO safv = array[id];
+            if (safv != null)
+            {
+                // One instance cannot sit in two arrays or get two ids, since an id must be the
+                // same on write and on read.
+                if (safv._id != 0)
+                    throw new InvalidOperationException(string.Format("AggregateIO.InitializeArray called twice for Id={0}/{1}", safv._id, aggregateId));
+                safv._id = aggregateId;
+            }
+        }
+    }
+
+    protected AggregateIO()
+    { }
+
+    int _id;
+}
+
 /// <summary>
 /// Pairs a named read delegate with a typed write delegate for one aggregate type.
 /// </summary>
