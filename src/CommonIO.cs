@@ -4,7 +4,7 @@ using System.Windows.Media;
 public delegate object AggregateReader(ObjectReader reader);
 public delegate void AggregateWriter<T>(T value, ObjectWriter writer);
 
-public static class CommonIO {
+public static partial class CommonIO {
   public static void Write(this ObjectWriter writer, Point value) {
     writer.Write(value, PointIO);
   }

@@ -76,7 +76,7 @@ namespace ReminderTiles
 		);
 		public static readonly AggregateIO<List<PaintMixture>> PaintMixturesIO = new AggregateIO<List<PaintMixture>>("PaintMixtures",
 			reader => Util.ReadListWithCount<PaintMixture>(reader),
-			(tile, writer) => Util.WriteListWithCount(tile, writer, CommonIO2.PaintMixtureIO)
+			(tile, writer) => Util.WriteListWithCount(tile, writer, CommonIO.PaintMixtureIO)
 		);
 		public static readonly AggregateIO<List<ReminderTile>> ReminderTilesIO = new AggregateIO<List<ReminderTile>>("ReminderTiles",
 			reader => Util.ReadListWithCount<ReminderTile>(reader),
@@ -89,7 +89,7 @@ namespace ReminderTiles
 			{
 				// The array lists every serializer the model format uses, and the formatter is
 				// built from it before InitializeArray runs over the same set.
-				AggregateIOs = new AggregateIO[] { IO, PaintMixturesIO, ReminderTilesIO, ReminderTile.IO, ReminderTile.ReminderLinesIO, ReminderLine.IO, CommonIO2.TimeSpanIO, CommonIO2.PaintMixtureIO };
+				AggregateIOs = new AggregateIO[] { IO, PaintMixturesIO, ReminderTilesIO, ReminderTile.IO, ReminderTile.ReminderLinesIO, ReminderLine.IO, CommonIO.TimeSpanIO, CommonIO.PaintMixtureIO };
 				_modelFormatter = new FastBinaryFormatter<Model>(new ObjectFormat("ReminderTiles", 1, 0), IO, AggregateIOs);
 				AggregateIO.InitializeArray(AggregateIOs);
 			}

@@ -1,7 +1,7 @@
 using System;
 using ReminderTiles;
 
-public static class CommonIO2
+public static partial class CommonIO
 {
     public static void Write(this ObjectWriter writer, TimeSpan value)
     {
