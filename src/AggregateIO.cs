@@ -29,17 +29,17 @@ public abstract class AggregateIO
     /// </summary>
     public static void InitializeArray(AggregateIO[] array)
     {
-        for (int id = 0; id < array.Length; id++)
+        for (int index = 0; index < array.Length; index++)
         {
-            int aggregateId = id + 1;
-            AggregateIO safv = array[id];
-            if (safv != null)
+            int aggregateId = index + 1;
+            AggregateIO aggregateIO = array[index];
+            if (aggregateIO != null)
             {
                 // One instance cannot sit in two arrays or get two ids, since an id must be the
                 // same on write and on read.
-                if (safv._id != 0)
-                    throw new InvalidOperationException(string.Format("AggregateIO.InitializeArray called twice for Id={0}/{1}", safv._id, aggregateId));
-                safv._id = aggregateId;
+                if (aggregateIO._id != 0)
+                    throw new InvalidOperationException(string.Format("AggregateIO.InitializeArray called twice for Id={0}/{1}", aggregateIO._id, aggregateId));
+                aggregateIO._id = aggregateId;
             }
         }
     }

@@ -52,7 +52,7 @@ public class FastBinaryFormatter
     // Type code when Byte1_IsAggregate is false:
     //		Identifies primitive type when IsAggregate is false.
     // (byte1 & Byte1_TypeCodeMask) == 0 -> null
-    public enum TypeCode2 : int
+    public enum PrimitiveTypeCode : int
     // must be ! IsAggregate_Flag
     {
         /// <summary>
@@ -277,22 +277,22 @@ public class FastBinaryFormatter
 
         object ReadPrimitive(byte byte1)
         {
-            TypeCode2 typeCode = (TypeCode2)(byte1 & (int)TypeCode2.Mask);
+            PrimitiveTypeCode typeCode = (PrimitiveTypeCode)(byte1 & (int)PrimitiveTypeCode.Mask);
             switch (typeCode)
             {
-                case TypeCode2.Empty: return null;
-                case TypeCode2.Boolean: return _reader.ReadBoolean();
-                case TypeCode2.ZeroInt: return 0;
+                case PrimitiveTypeCode.Empty: return null;
+                case PrimitiveTypeCode.Boolean: return _reader.ReadBoolean();
+                case PrimitiveTypeCode.ZeroInt: return 0;
                 // SByte, Int16 and Int32 all come back as boxed int, so callers can cast to int no
                 // matter how compact the encoding was.
-                case TypeCode2.SByte: return (int)_reader.ReadSByte();
-                case TypeCode2.Int16: return (int)_reader.ReadInt16();
-                case TypeCode2.Int32: return _reader.ReadInt32();
-                case TypeCode2.Int64: return _reader.ReadInt64();
-                case TypeCode2.ZeroDouble: return 0.0;
-                case TypeCode2.DoubleAsInt16: return (double)_reader.ReadInt16();
-                case TypeCode2.Double: return _reader.ReadDouble();
-                case TypeCode2.String: return _reader.ReadString();
+                case PrimitiveTypeCode.SByte: return (int)_reader.ReadSByte();
+                case PrimitiveTypeCode.Int16: return (int)_reader.ReadInt16();
+                case PrimitiveTypeCode.Int32: return _reader.ReadInt32();
+                case PrimitiveTypeCode.Int64: return _reader.ReadInt64();
+                case PrimitiveTypeCode.ZeroDouble: return 0.0;
+                case PrimitiveTypeCode.DoubleAsInt16: return (double)_reader.ReadInt16();
+                case PrimitiveTypeCode.Double: return _reader.ReadDouble();
+                case PrimitiveTypeCode.String: return _reader.ReadString();
 
                 default:
                     throw new ObjectReaderException("Stream contained unsupported type code {0}", typeCode);
@@ -483,7 +483,7 @@ public class FastBinaryFormatter
         /// </summary>
         void WriteWithoutKeyCheck(bool value)
         {
-            _writer.Write((byte)TypeCode2.Boolean);
+            _writer.Write((byte)PrimitiveTypeCode.Boolean);
             _writer.Write(value);
         }
 
@@ -493,27 +493,27 @@ public class FastBinaryFormatter
         void WriteWithoutKeyCheck(int value)
         {
             if (value == 0)
-                _writer.Write((byte)TypeCode2.ZeroInt);
+                _writer.Write((byte)PrimitiveTypeCode.ZeroInt);
             else if (value >= sbyte.MinValue && value <= sbyte.MaxValue)
             {
-                _writer.Write((byte)TypeCode2.SByte);
+                _writer.Write((byte)PrimitiveTypeCode.SByte);
                 _writer.Write((sbyte)value);
             }
             else if (value >= short.MinValue && value <= short.MaxValue)
             {
-                _writer.Write((byte)TypeCode2.Int16);
+                _writer.Write((byte)PrimitiveTypeCode.Int16);
                 _writer.Write((short)value);
             }
             else
             {
-                _writer.Write((byte)TypeCode2.Int32);
+                _writer.Write((byte)PrimitiveTypeCode.Int32);
                 _writer.Write((int)value);
             }
         }
 
         void WriteWithoutKeyCheck(long value)
         {
-            _writer.Write((byte)TypeCode2.Int64);
+            _writer.Write((byte)PrimitiveTypeCode.Int64);
             _writer.Write((long)value);
         }
 
@@ -522,12 +522,12 @@ public class FastBinaryFormatter
             // 2.5 fails the Floor test and is stored as a full 8-byte double.
             if (value == Math.Floor(value) && value >= short.MinValue && value <= short.MaxValue)
             {
-                _writer.Write((byte)TypeCode2.DoubleAsInt16);
+                _writer.Write((byte)PrimitiveTypeCode.DoubleAsInt16);
                 _writer.Write((short)value);
             }
             else
             {
-                _writer.Write((byte)TypeCode2.Double);
+                _writer.Write((byte)PrimitiveTypeCode.Double);
                 _writer.Write(value);
             }
         }
@@ -535,10 +535,10 @@ public class FastBinaryFormatter
         void WriteWithoutKeyCheck(string value)
         {
             if (value == null)
-                _writer.Write((byte)TypeCode2.Empty);
+                _writer.Write((byte)PrimitiveTypeCode.Empty);
             else
             {
-                _writer.Write((byte)TypeCode2.String);
+                _writer.Write((byte)PrimitiveTypeCode.String);
                 _writer.Write(value);
             }
         }

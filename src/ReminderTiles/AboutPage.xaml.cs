@@ -37,12 +37,12 @@ namespace ReminderTiles
                 return;
             _areHandlersAttached = true;
 
-            VersionTextBlock.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            VersionTextBlock.Tap += delegate
             {
                 TheBell.IsRinging = false;
             };
 
-            ReminderTilesWebSiteLink.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            ReminderTilesWebSiteLink.Tap += delegate
             {
                 // The highlight stays on the link for the lifetime of the page, marking the last
                 // link that was followed.
@@ -50,7 +50,7 @@ namespace ReminderTiles
                 Util.BrowseToUrl("http://northwind.example/remindertiles/");
             };
 
-            EmailAddressLink.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            EmailAddressLink.Tap += delegate
             {
                 EmailAddressLink.Background = LinkHighlightColor;   // indicate which link we just followed in case the user gets lost on the Web site
                 Util.ComposeEmail(
@@ -59,13 +59,13 @@ namespace ReminderTiles
                     "You're using Reminder Tiles version " + "1.1.1" + ".  How can we help?\n\n\n\nMay we contact you about this issue?\n[_]Yes  [_]No");
             };
 
-            Logo.Tap += delegate(object A_1, System.Windows.Input.GestureEventArgs A_2)
+            Logo.Tap += delegate
             {
                 Logo.Background = LinkHighlightColor;   // indicate which link we just followed in case the user gets lost on the Web site
                 Util.BrowseToUrl("http://northwind.example/");
             };
 
-            RateAppButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            RateAppButton.Tap += delegate
             {
                 try
                 {
@@ -79,7 +79,7 @@ namespace ReminderTiles
                 }
             };
 
-            ReportProblemButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            ReportProblemButton.Tap += delegate
             {
                 Util.ComposeEmail(
                     "support@northwind.example",
@@ -88,7 +88,7 @@ namespace ReminderTiles
                     ".  Please enter details of the problem here:\n\n\n\nMay we contact you about this problem?\n[_]Yes  [_]No");
             };
 
-            MakeSuggestionButton.Tap += delegate(object A_0, System.Windows.Input.GestureEventArgs A_1)
+            MakeSuggestionButton.Tap += delegate
             {
                 Util.ComposeEmail(
                     "support@northwind.example",

@@ -134,10 +134,10 @@ namespace ReminderTiles
             {
                 // When a tile uses more than one paint, aiming at the whole tile first resets its
                 // paint to the first of them.
-                var paintTypes = tile.PaintIndices;
-                if (paintTypes.Length > 1)
+                var paintIndices = tile.PaintIndices;
+                if (paintIndices.Length > 1)
                 {
-                    tile.PaintIndex = paintTypes[0];
+                    tile.PaintIndex = paintIndices[0];
                 }
             }
 

@@ -228,9 +228,9 @@ namespace ReminderTiles
         void _tickTimer_Tick(object sender, EventArgs e)
         {
             DateTime now = DateTime.Now;
-            TimeSpan hHMS = now.TimeOfDay.GetHoursMinutesSeconds();
+            TimeSpan timeHMS = now.TimeOfDay.GetHoursMinutesSeconds();
 
-            if (hHMS != _lastEverySecondUpdateTimeHMS)
+            if (timeHMS != _lastEverySecondUpdateTimeHMS)
                 PerformEverySecondUpdate(now);
         }
 

@@ -76,11 +76,11 @@ namespace ReminderTiles
 		);
 		public static readonly AggregateIO<List<PaintMixture>> PaintMixturesIO = new AggregateIO<List<PaintMixture>>("PaintMixtures",
 			reader => Util.ReadListWithCount<PaintMixture>(reader),
-			(tile, writer) => Util.WriteListWithCount(tile, writer, CommonIO.PaintMixtureIO)
+			(paints, writer) => Util.WriteListWithCount(paints, writer, CommonIO.PaintMixtureIO)
 		);
 		public static readonly AggregateIO<List<ReminderTile>> ReminderTilesIO = new AggregateIO<List<ReminderTile>>("ReminderTiles",
 			reader => Util.ReadListWithCount<ReminderTile>(reader),
-			(tile, writer) => Util.WriteListWithCount(tile, writer, ReminderTile.IO)
+			(tiles, writer) => Util.WriteListWithCount(tiles, writer, ReminderTile.IO)
 		);
 
 		static void PerformStaticInitializationAsNeeded()
@@ -283,7 +283,7 @@ namespace ReminderTiles
 			foreach(var tile in _tiles.Where(t => !t.IsBackTile))
 				map[tile.NavigationUri] = tile;
 			{
-				var fallout = new List<ShellTile>();
+				var unknownShellTiles = new List<ShellTile>();
 				// The first active tile is skipped; every other live tile with an unknown URI is
 				// deleted, and a delete that throws InvalidOperationException is ignored.
 				foreach(var shellTile in ShellTile.ActiveTiles.Skip(1))
@@ -296,9 +296,9 @@ namespace ReminderTiles
 							activeTilesStatus[reminderTile.OtherSide.Index] = true;
 					}
 					else
-						fallout.Add(shellTile);
+						unknownShellTiles.Add(shellTile);
 				}
-				foreach(var shellTile in fallout)
+				foreach(var shellTile in unknownShellTiles)
 					try { shellTile.Delete(); } catch(InvalidOperationException) { }
 			}
 			{

@@ -76,9 +76,9 @@ namespace ReminderTiles {
     /// The clear animation runs over a single 200 ms storyboard shared by all mixer changes.
     /// </summary>
     private void ClearButton_Click(object sender, EventArgs e) {
-      var once = new Storyboard().For(200);
-      ThePaintMixer.ClearPaintMixture(once);
-      once.Begin();
+      var storyboard = new Storyboard().For(200);
+      ThePaintMixer.ClearPaintMixture(storyboard);
+      storyboard.Begin();
     }
 
     private void CancelThisColorChangeMenuItem_Click(object sender, EventArgs e) {

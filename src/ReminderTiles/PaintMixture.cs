@@ -374,12 +374,12 @@ namespace ReminderTiles
         {
             // Same formula as CalculateColorAndVolume but in doubles, so the search sees changes
             // smaller than a byte step.
-            var numerator = (double)_redPaint + _greenPaint + _bluePaint + _cyanPaint + _magentaPaint + _yellowPaint + _blackPaint + _whitePaint;
-            if (numerator > 0)
+            var volume = (double)_redPaint + _greenPaint + _bluePaint + _cyanPaint + _magentaPaint + _yellowPaint + _blackPaint + _whitePaint;
+            if (volume > 0)
             {
-                var red = 255 * (numerator - _greenPaint - _bluePaint - _cyanPaint - _blackPaint) / numerator;
-                var green = 255 * (numerator - _redPaint - _bluePaint - _magentaPaint - _blackPaint) / numerator;
-                var blue = 255 * (numerator - _redPaint - _greenPaint - _yellowPaint - _blackPaint) / numerator;
+                var red = 255 * (volume - _greenPaint - _bluePaint - _cyanPaint - _blackPaint) / volume;
+                var green = 255 * (volume - _redPaint - _bluePaint - _magentaPaint - _blackPaint) / volume;
+                var blue = 255 * (volume - _redPaint - _greenPaint - _yellowPaint - _blackPaint) / volume;
                 return Util.GetColorDifference(targetColor, red, green, blue);
             }
             else

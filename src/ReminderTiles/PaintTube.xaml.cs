@@ -101,8 +101,8 @@ namespace ReminderTiles
 
         // Only the percent text block on the crimped end's side is written, so set PointsLeft
         // before UsedPercent or the visible block can show a stale value.
-        var blTb = PointsLeft ? LeftPercentTextBlock : RightPercentTextBlock;
-        blTb.Text = string.Format("{0:n0}%", Math.Floor(100 * clipFraction));
+        var percentTextBlock = PointsLeft ? LeftPercentTextBlock : RightPercentTextBlock;
+        percentTextBlock.Text = string.Format("{0:n0}%", Math.Floor(100 * clipFraction));
       } // End of property setter
     } // End of property
 

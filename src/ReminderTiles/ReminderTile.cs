@@ -15,7 +15,7 @@ namespace ReminderTiles
 			reader => new ReminderTile(reader), (v, w) => v.Write(w));
 		public static readonly AggregateIO<List<ReminderLine>> ReminderLinesIO =
 			new AggregateIO<List<ReminderLine>>("ReminderLines", reader => Util.ReadListWithCount<ReminderLine>(reader),
-			(tile, writer) => Util.WriteListWithCount(tile, writer, ReminderLine.IO));
+			(lines, writer) => Util.WriteListWithCount(lines, writer, ReminderLine.IO));
 
 		private enum Keys { Lines = 1 }
 		private List<ReminderLine> _lines;
@@ -177,28 +177,27 @@ namespace ReminderTiles
 		/// </summary>
 		public void PinShellTile()
 		{
-			// ReminderTile 0 is the front tile, and tile 3 is its back-side.
-			ReminderTile tile0, tile3;
+			ReminderTile frontTile, backTile;
 			if (Model.AreTilesDoubleSided == false)
 			{
-				tile0 = this;
-				tile3 = null;
+				frontTile = this;
+				backTile = null;
 			}
 			else
 			{
-				tile0 = IsBackTile ? OtherSide : this;
-				tile3 = IsBackTile ? this : OtherSide;
+				frontTile = IsBackTile ? OtherSide : this;
+				backTile = IsBackTile ? this : OtherSide;
 			}
 
-			// Save bitmap for both ReminderTile 0 and for ReminderTile 3.
+			// Save bitmaps for both sides.
 			IsolatedStorageFile userStore = null;
-			tile0.SaveShellTileBitmap(ref userStore);
-			if (tile3 != null)
-				tile3.SaveShellTileBitmap(ref userStore);
+			frontTile.SaveShellTileBitmap(ref userStore);
+			if (backTile != null)
+				backTile.SaveShellTileBitmap(ref userStore);
 			userStore.Dispose();
 
-			ShellTile shellTile = tile0.FindShellTile();
-			shellTile.CreateOrUpdate(tile0, tile3);
+			ShellTile shellTile = frontTile.FindShellTile();
+			shellTile.CreateOrUpdate(frontTile, backTile);
 
 			Model.UpdateShellTiles();
 		}

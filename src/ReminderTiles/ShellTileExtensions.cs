@@ -9,7 +9,7 @@ namespace ReminderTiles
         {
             // Title, Count and the back text are cleared so that only the images from isostore
             // show on the tile.
-            StandardTileData storeData = new StandardTileData()
+            StandardTileData tileData = new StandardTileData()
             {
                 Title = "",
                 BackgroundImage = new Uri("isostore:" + frontTile.ShellTileImagePath, UriKind.Absolute),
@@ -25,11 +25,11 @@ namespace ReminderTiles
                 {
                     // A null shellTile means no tile is pinned yet, so a new one is created at the
                     // front tile's NavigationUri.
-                    shellTile.Update(storeData);
+                    shellTile.Update(tileData);
                 }
                 else
                 {
-                    ShellTile.Create(frontTile.NavigationUri, storeData);
+                    ShellTile.Create(frontTile.NavigationUri, tileData);
                 }
             }
             catch (InvalidOperationException)

@@ -292,9 +292,9 @@ namespace ReminderTiles
 			
 			var previousSelectedLine = _selectedLine;
 			
-			SetEditMode2(newEditMode, lineToSelect, force, noFocus);
+			SetEditModeCore(newEditMode, lineToSelect, force, noFocus);
 			
-			// Selector highlighting is refreshed after SetEditMode2 because the inner method can
+			// Selector highlighting is refreshed after SetEditModeCore because the inner method can
 			// return early, and this way the highlight always matches the final _selectedLine.
 			if (previousSelectedLine != null)
 				_lineSelectors[previousSelectedLine.Index].IsSelected = false;
@@ -312,7 +312,7 @@ namespace ReminderTiles
 		/// without force returns before _editMode or _selectedLine change, which SetEditMode
 		/// reports as false.
 		/// </summary>
-		void SetEditMode2(EditMode newEditMode, ReminderLine lineToSelect, bool force, bool noFocus)
+		void SetEditModeCore(EditMode newEditMode, ReminderLine lineToSelect, bool force, bool noFocus)
 		{
 			if (_editMode == newEditMode) {
 				if (ReferenceEquals(_selectedLine, lineToSelect))
@@ -371,9 +371,9 @@ namespace ReminderTiles
 			// LineSelected.
 			case EditMode.TileColor:
 				{
-					var symmetry = _tile.PaintIndices;
-					if (symmetry.Length > 1) {
-						var result = Util.ShowCustomMessageBox("更改瓷砖为单色?", string.Format("这个瓷砖有{0}种颜色.  更改为1种颜色吗?", symmetry.Length), new [] { "确认", "取消" });
+					var paintIndices = _tile.PaintIndices;
+					if (paintIndices.Length > 1) {
+						var result = Util.ShowCustomMessageBox("更改瓷砖为单色?", string.Format("这个瓷砖有{0}种颜色.  更改为1种颜色吗?", paintIndices.Length), new [] { "确认", "取消" });
 						if (result != 0) {
 							if (_editMode == EditMode.LineReminder) {
 								_editMode = EditMode.LineSelected;
@@ -703,9 +703,9 @@ namespace ReminderTiles
 					var tail = text.Substring(textBox.SelectionStart + textBox.SelectionLength);
 					line.Text = head;
 					line.NextLine.Text = tail;
-					var tb3 = _textBoxes[line.NextLine.Index];
-					tb3.Select(0, 0);
-					tb3.Focus();
+					var nextTextBox = _textBoxes[line.NextLine.Index];
+					nextTextBox.Select(0, 0);
+					nextTextBox.Focus();
 				}
 				break;
 			}

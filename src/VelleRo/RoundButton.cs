@@ -22,9 +22,9 @@ namespace VelleRo
                                         typeof (string),
                                         typeof (RoundButton),
                                         new PropertyMetadata(
-                                            (d1, e1) =>
+                                            (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d1;
+                                                    var button = (RoundButton) d;
                                                     // A new image or theme needs the bitmaps rebuilt.
                                                     // The enabled and reversed flags only pick among the
                                                     // ones already built.
@@ -39,9 +39,9 @@ namespace VelleRo
                                         typeof (ContainerTheme),
                                         typeof (RoundButton),
                                         new PropertyMetadata(
-                                            (d1, e1) =>
+                                            (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d1;
+                                                    var button = (RoundButton) d;
                                                     const bool updateBitmaps = true;
                                                     button.UpdateUi(updateBitmaps);
                                                 }
@@ -64,9 +64,9 @@ namespace VelleRo
                                         typeof (bool),
                                         typeof (RoundButton),
                                         new PropertyMetadata(
-                                            (d1, e1) =>
+                                            (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d1;
+                                                    var button = (RoundButton) d;
                                                     const bool updateBitmaps = false;
                                                     button.UpdateUi(updateBitmaps);
                                                 }
@@ -83,9 +83,9 @@ namespace VelleRo
                                         typeof (bool),
                                         typeof (RoundButton),
                                         new PropertyMetadata(
-                                            (d1, e1) =>
+                                            (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d1;
+                                                    var button = (RoundButton) d;
                                                     const bool updateBitmaps = false;
                                                     button.UpdateUi(updateBitmaps);
                                                 }
