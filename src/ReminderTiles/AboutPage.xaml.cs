@@ -24,9 +24,7 @@ namespace ReminderTiles
         {
             base.OnNavigatedTo(e);
 
-            // The version appears as a literal here and again in the three email bodies below, so
-            // all four must be changed together.
-            VersionTextBlock.Text = string.Format("Reminder Tiles version {0}", "1.1.1");
+            VersionTextBlock.Text = string.Format("Reminder Tiles version {0}", AppVersionInfo.ThreePartVersion);
 
             // signal that the instrument is ringing, causing the bell to do a wee little ringing motion; reset when the user taps the version number
             TheBell.IsRinging = true;
@@ -56,7 +54,7 @@ namespace ReminderTiles
                 Util.ComposeEmail(
                     "support@northwind.example",
                     "Reminder Tiles support request",
-                    "You're using Reminder Tiles version " + "1.1.1" + ".  How can we help?\n\n\n\nMay we contact you about this issue?\n[_]Yes  [_]No");
+                    "You're using Reminder Tiles version " + AppVersionInfo.ThreePartVersion + ".  How can we help?\n\n\n\nMay we contact you about this issue?\n[_]Yes  [_]No");
             };
 
             Logo.Tap += delegate
@@ -84,7 +82,7 @@ namespace ReminderTiles
                 Util.ComposeEmail(
                     "support@northwind.example",
                     "Reminder Tiles problem report",
-                    "Thank you for your problem report regarding Reminder Tiles version " + "1.1.1" +
+                    "Thank you for your problem report regarding Reminder Tiles version " + AppVersionInfo.ThreePartVersion +
                     ".  Please enter details of the problem here:\n\n\n\nMay we contact you about this problem?\n[_]Yes  [_]No");
             };
 
@@ -93,7 +91,7 @@ namespace ReminderTiles
                 Util.ComposeEmail(
                     "support@northwind.example",
                     "Reminder Tiles suggestion",
-                    "Thank you for your suggestion regarding Reminder Tiles version " + "1.1.1" +
+                    "Thank you for your suggestion regarding Reminder Tiles version " + AppVersionInfo.ThreePartVersion +
                     ".  Please enter your suggestion here:\n\n\n\nMay we contact you about this suggestion?\n[_]Yes  [_]No");
             };
         }

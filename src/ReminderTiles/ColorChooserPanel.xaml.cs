@@ -19,7 +19,7 @@ namespace ReminderTiles
         /// Slots are filled by each chip's Tag, not by child order, so a Tag of 20 or more throws
         /// and a slot with no tagged chip stays null.
         /// </summary>
-        private readonly PaintChip[] _paintChips = new PaintChip[20];
+        private readonly PaintChip[] _paintChips = new PaintChip[Model.ExpectedPaintCount];
 
         private ReminderTile _tile;
         private ReminderLine _line;

@@ -119,7 +119,7 @@ namespace ReminderTiles
             set
             {
                 byte[] paints = value.Paints;
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < PaintMixture.PaintCount; i++)
                 {
                     // Each tube is capped at 100 percent. The mixture's first eight entries are
                     // read in the same order as _paintTubes, so that order has to match the one

@@ -21,7 +21,7 @@ namespace ReminderTiles
 		/// </summary>
 		public ReminderLine()
 		{
-			_paintIndex = 10;
+			_paintIndex = Model.DefaultPaintIndex;
 			_text = string.Empty;
 		}
 		public void Initialize(ReminderTile tile, int index)

@@ -37,7 +37,7 @@ namespace ReminderTiles
 
 			// The count is fixed before the loop runs, so lines added inside the loop do not
 			// extend it.
-			for (int count = Math.Max(_lines.Count, 6), i = 0; i < count; i++)
+			for (int count = Math.Max(_lines.Count, Model.ExpectedLineCount), i = 0; i < count; i++)
 			{
 				if (i >= _lines.Count)
 				{
@@ -51,11 +51,11 @@ namespace ReminderTiles
 		}
 		private ReminderTile(ObjectReader reader)
 		{
-			_lines = reader.Get<List<ReminderLine>>(1);
+			_lines = reader.Get<List<ReminderLine>>((byte)Keys.Lines);
 		}
 		private void Write(ObjectWriter writer)
 		{
-			writer.WriteWithKey(1, _lines, ReminderLinesIO);
+			writer.WriteWithKey((byte)Keys.Lines, _lines, ReminderLinesIO);
 		}
 		public Model Model { get; private set; }
 		public int Index { get; private set; }
@@ -156,7 +156,7 @@ namespace ReminderTiles
 			if (userStore == null)
 				userStore = IsolatedStorageFile.GetUserStoreForApplication();
 
-			string path = string.Format("/Shared/ShellContent/TileImage{0}.jpg", Index);
+			string path = ShellTileImagePath;
 			// A blank back side keeps no image file, so any old file at that path is removed
 			// instead of an empty render being stored.
 			if (IsBackTile && IsBlank())
