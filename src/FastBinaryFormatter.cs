@@ -507,14 +507,14 @@ public class FastBinaryFormatter
             else
             {
                 _writer.Write((byte)PrimitiveTypeCode.Int32);
-                _writer.Write((int)value);
+                _writer.Write(value);
             }
         }
 
         void WriteWithoutKeyCheck(long value)
         {
             _writer.Write((byte)PrimitiveTypeCode.Int64);
-            _writer.Write((long)value);
+            _writer.Write(value);
         }
 
         void WriteWithoutKeyCheck(double value)

@@ -21,9 +21,7 @@ public static class Util
     {
         get
         {
-            // Cast to object so the null test is a reference comparison, never a user-defined
-            // operator.
-            if ((object)_blackBrush == null) { _blackBrush = new SolidColorBrush(Colors.Black); }
+            if (_blackBrush == null) { _blackBrush = new SolidColorBrush(Colors.Black); }
             return _blackBrush;
         }
     }
@@ -33,7 +31,7 @@ public static class Util
     {
         get
         {
-            if ((object)_whiteBrush == null) { _whiteBrush = new SolidColorBrush(Colors.White); }
+            if (_whiteBrush == null) { _whiteBrush = new SolidColorBrush(Colors.White); }
             return _whiteBrush;
         }
     }
@@ -43,7 +41,7 @@ public static class Util
     {
         get
         {
-            if ((object)_transparentBrush == null) { _transparentBrush = new SolidColorBrush(Colors.Transparent); }
+            if (_transparentBrush == null) { _transparentBrush = new SolidColorBrush(Colors.Transparent); }
             return _transparentBrush;
         }
     }
@@ -248,10 +246,8 @@ public static class Util
         catch (InvalidOperationException) { }
     }
 
-    static int _hack = 0;
     public static void ComposeEmail(string to, string subject, string body = "")
     {
-        _hack++;
         var task = new EmailComposeTask { To = to, Subject = subject, Body = body };
         try
         {

@@ -240,8 +240,7 @@ namespace ReminderTiles
             // seconds; 10:15:07.840 becomes 10:15:07.000.
             now = now.AddMilliseconds(-now.Millisecond);
 
-            DateTime nowRounded = now;
-            TimeSpan timeOfDay = nowRounded.TimeOfDay;
+            TimeSpan timeOfDay = now.TimeOfDay;
 
             // Recorded before the updates below so the next tick within the same second does no
             // work.
@@ -282,7 +281,6 @@ namespace ReminderTiles
                 stringBuilder.Length = 0;
 
                 DateTime infoDate = infoReminderDateTime.Date;
-                TimeSpan infoTimeOfDayRounded = infoReminderDateTime.TimeOfDay;
 
                 string infoText = _infoReminderLine.Text.Trim();
 
@@ -293,7 +291,7 @@ namespace ReminderTiles
                     stringBuilder.Append(" at ");
                 }
 
-                stringBuilder.Append(Clock.FormatTime(infoTimeOfDayRounded, Model.Current.TimeFormat));
+                stringBuilder.Append(Clock.FormatTime(infoReminderDateTime.TimeOfDay, Model.Current.TimeFormat));
 
                 DateTime todaysDate = now.Date;
 
@@ -361,9 +359,7 @@ namespace ReminderTiles
         static ReminderTile GetTile(FrameworkElement element)
         {
             int tileIndex = int.Parse(element.Tag.ToString(), CultureInfo.InvariantCulture);
-            ReminderTile tile = Model.Current.GetTile(tileIndex);
-
-            return tile;
+            return Model.Current.GetTile(tileIndex);
         }
 
         /// <summary>

@@ -250,7 +250,6 @@ namespace ReminderTiles
 		/// <summary>Finds the next upcoming reminder and returns it.</summary>
 		public ReminderLine UpdateReminders()
 		{
-			var now = DateTime.Today;
 			ReminderLine firstUpcomingReminder = null;
 			// Scheduled reminders that match no line are deleted from the system; the rest refresh
 			// their line's state.

@@ -147,8 +147,7 @@ namespace ReminderTiles
 			// force is true only while the edited clock shows an invalid time, so the switch
 			// reverts that clock instead of refusing. The same pattern appears wherever the mode
 			// changes on a user action.
-			var force = IsValidationError;
-			if (!SetEditMode(EditMode.LineSelected, otherLine, force: force))
+			if (!SetEditMode(EditMode.LineSelected, otherLine, force: IsValidationError))
 				return;
 				
 			line.SwapWith(otherLine);
@@ -164,8 +163,7 @@ namespace ReminderTiles
 			if (otherLine == null)
 				return;
 			
-			var force = IsValidationError;
-			if (!SetEditMode(EditMode.LineSelected, otherLine, force: force))
+			if (!SetEditMode(EditMode.LineSelected, otherLine, force: IsValidationError))
 				return;
 				
 			line.SwapWith(otherLine);
@@ -176,8 +174,7 @@ namespace ReminderTiles
 			if (_selectedLine == null)
 				return;
 			
-			var force = IsValidationError;
-			if (!SetEditMode(EditMode.LineSelected, _selectedLine, force: force))
+			if (!SetEditMode(EditMode.LineSelected, _selectedLine, force: IsValidationError))
 				return;
 				
 			// Deleting bubbles the selected line to the bottom by adjacent swaps, so the line
@@ -201,12 +198,10 @@ namespace ReminderTiles
 		public void ToggleTileColorChooserPanel()
 		{
 			if (_editMode == EditMode.TileColor) {
-				var force = IsValidationError;
-				SetEditMode(EditMode.None, null, force: force);
+				SetEditMode(EditMode.None, null, force: IsValidationError);
 			}
 			else {
-				var force = IsValidationError;
-				SetEditMode(EditMode.TileColor, null, force: force);
+				SetEditMode(EditMode.TileColor, null, force: IsValidationError);
 			}
 		}
 		
@@ -216,13 +211,11 @@ namespace ReminderTiles
 				return;
 				
 			if (_editMode == EditMode.LineColor) {
-				var force = IsValidationError;
-				SetEditMode(EditMode.LineSelected, _selectedLine, force: force);
+				SetEditMode(EditMode.LineSelected, _selectedLine, force: IsValidationError);
 			}
 			else {
 				if (_selectedLine != null) {
-					var force = IsValidationError;
-					SetEditMode(EditMode.LineColor, _selectedLine, force: force);
+					SetEditMode(EditMode.LineColor, _selectedLine, force: IsValidationError);
 				}
 			}
 		}
@@ -233,12 +226,10 @@ namespace ReminderTiles
 				return;
 				
 			if (_editMode == EditMode.LineReminder) {
-				var force = IsValidationError;
-				SetEditMode(EditMode.LineSelected, _selectedLine, force: force);
+				SetEditMode(EditMode.LineSelected, _selectedLine, force: IsValidationError);
 			}
 			else {
-				var force = IsValidationError;
-				SetEditMode(EditMode.LineReminder, _selectedLine, force: force);
+				SetEditMode(EditMode.LineReminder, _selectedLine, force: IsValidationError);
 			}
 		}
 
@@ -246,14 +237,12 @@ namespace ReminderTiles
 		{
 			switch (_editMode) {
 			case EditMode.TileColor:
-				var validationError = IsValidationError;
-				SetEditMode(EditMode.None, null, force: validationError);
+				SetEditMode(EditMode.None, null, force: IsValidationError);
 				e.Cancel = true;
 				break;
 			case EditMode.LineColor:
 			case EditMode.LineReminder:
-				var force = IsValidationError;
-				SetEditMode(EditMode.LineSelected, _selectedLine, force: force);
+				SetEditMode(EditMode.LineSelected, _selectedLine, force: IsValidationError);
 				e.Cancel = true;
 				break;
 			default:
@@ -264,8 +253,7 @@ namespace ReminderTiles
 		public void EditReminder(ReminderLine line)
 		{
 			Tile = line.Tile;
-			var force = IsValidationError;
-			SetEditMode(EditMode.LineReminder, lineToSelect: line, force: force);
+			SetEditMode(EditMode.LineReminder, lineToSelect: line, force: IsValidationError);
 		}
 		
 		public void StopEditing(bool force)
@@ -541,12 +529,10 @@ namespace ReminderTiles
 		void ColorChooserPanel_ClosePanel(object sender, System.EventArgs e)
 		{
 			if (_editMode == EditMode.TileColor) {
-				var force = true;
-				SetEditMode(EditMode.None, null, force: force);
+				SetEditMode(EditMode.None, null, force: true);
 			}
 			else if (_editMode == EditMode.LineColor) {
-				var force = true;
-				SetEditMode(EditMode.LineSelected, _selectedLine, force: force);
+				SetEditMode(EditMode.LineSelected, _selectedLine, force: true);
 			}
 		}
 
@@ -559,8 +545,7 @@ namespace ReminderTiles
 		void ReminderPanel_OkButton_Click(object sender, RoutedEventArgs e)
 		{
 			if (_editMode == EditMode.LineReminder && _selectedLine != null) {
-				var force = IsValidationError;
-				SetEditMode(EditMode.LineSelected, _selectedLine, force: force);
+				SetEditMode(EditMode.LineSelected, _selectedLine, force: IsValidationError);
 			}
 		}
 		
@@ -572,8 +557,7 @@ namespace ReminderTiles
 			// line, and from tile colour it switches to colouring the tapped line.
 			var editMode = (_editMode == EditMode.None) ? EditMode.LineSelected :
 				(_editMode == EditMode.TileColor) ? EditMode.LineColor : _editMode;
-			var force = IsValidationError;
-			SetEditMode(editMode, line, force: force);
+			SetEditMode(editMode, line, force: IsValidationError);
 		}
 		
 		void LineSelector_DoubleTap(object sender, GestureEventArgs e)
@@ -581,17 +565,14 @@ namespace ReminderTiles
 			// Double tapping selects the line and switches to editing the line color right away.
 			var lineSelector = (LineSelector)sender;
 			var line = GetLine(lineSelector);
-			var force = IsValidationError;
-			SetEditMode(EditMode.LineColor, line, force: force);
+			SetEditMode(EditMode.LineColor, line, force: IsValidationError);
 		}
 		
 		void TextBox_GotFocus(object sender, RoutedEventArgs e)
 		{
 			var textBox = (TextBox)sender;
 			var line = GetLine(textBox);
-			var force = IsValidationError;
-			var noFocus = true;
-			SetEditMode(EditMode.LineText, line, force: force, noFocus: noFocus);
+			SetEditMode(EditMode.LineText, line, force: IsValidationError, noFocus: true);
 			// Focus can arrive while the switch is refused, for example when a reminder time is
 			// invalid. Focus is then pushed away so no line is edited outside LineText.
 			if (_editMode != EditMode.LineText || !ReferenceEquals(_selectedLine, line))
@@ -715,14 +696,12 @@ namespace ReminderTiles
 		{
 			var clock = (Clock)sender;
 			var line = GetLine(clock);
-			var force = IsValidationError;
-			SetEditMode(EditMode.LineReminder, line, force: force);
+			SetEditMode(EditMode.LineReminder, line, force: IsValidationError);
 		}
 
 		void Clock_ShouldShowInvalidTimeIndicatorChanged(object sender, EventArgs e)
 		{
 			var clock = (Clock)sender;
-			var line = GetLine(clock);
 			_site.ReminderPanel.IsInvalidTime = clock.ShouldShowInvalidTimeIndicator;
 		}
 
@@ -738,8 +717,7 @@ namespace ReminderTiles
 					line.DismissReminder();
 				}
 				else {
-					var force = IsValidationError;
-					SetEditMode(EditMode.LineReminder, line, force: force);
+					SetEditMode(EditMode.LineReminder, line, force: IsValidationError);
 				}
 			}
 			else {
@@ -752,8 +730,7 @@ namespace ReminderTiles
 			var bell = (Bell)sender;
 			var line = GetLine(bell);
 			
-			var force = IsValidationError;
-			SetEditMode(EditMode.LineReminder, line, force: force);
+			SetEditMode(EditMode.LineReminder, line, force: IsValidationError);
 		}
 		
 		void SetReminderPanelFromReminderLine(ReminderLine line)

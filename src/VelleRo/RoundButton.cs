@@ -24,12 +24,10 @@ namespace VelleRo
                                         new PropertyMetadata(
                                             (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d;
                                                     // A new image or theme needs the bitmaps rebuilt.
                                                     // The enabled and reversed flags only pick among the
                                                     // ones already built.
-                                                    const bool updateBitmaps = true;
-                                                    button.UpdateUi(updateBitmaps);
+                                                    ((RoundButton) d).UpdateUi(updateBitmaps: true);
                                                 }
                                             ));
 
@@ -41,9 +39,7 @@ namespace VelleRo
                                         new PropertyMetadata(
                                             (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d;
-                                                    const bool updateBitmaps = true;
-                                                    button.UpdateUi(updateBitmaps);
+                                                    ((RoundButton) d).UpdateUi(updateBitmaps: true);
                                                 }
                                             ));
 
@@ -66,9 +62,7 @@ namespace VelleRo
                                         new PropertyMetadata(
                                             (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d;
-                                                    const bool updateBitmaps = false;
-                                                    button.UpdateUi(updateBitmaps);
+                                                    ((RoundButton) d).UpdateUi(updateBitmaps: false);
                                                 }
                                             ));
 
@@ -85,9 +79,7 @@ namespace VelleRo
                                         new PropertyMetadata(
                                             (d, e) =>
                                                 {
-                                                    var button = (RoundButton) d;
-                                                    const bool updateBitmaps = false;
-                                                    button.UpdateUi(updateBitmaps);
+                                                    ((RoundButton) d).UpdateUi(updateBitmaps: false);
                                                 }
                                             ));
 
